@@ -1,0 +1,11 @@
+namespace ControlCenter
+{
+	/// <summary>
+	/// Summary description for eLoggerButton.
+	/// </summary>
+	internal class eLoggerButton : PPCC.ColorButton.ColorButton
+	{
+		public eLoggerButton()
+		{}
+	}
+}

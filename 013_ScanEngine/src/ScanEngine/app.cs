@@ -1,0 +1,19 @@
+using System.Reflection;
+using System.IO;
+
+namespace ScanEngine
+{
+    class app
+    {
+        /// <summary>
+        /// Returns the directory of the executing assembly, always with a trailing backslash for
+        /// direct concatenation.
+        /// </summary>
+        public static string path()
+        {
+            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            path += @"\";
+            return path;
+        }
+    }   
+}
