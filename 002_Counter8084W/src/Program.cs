@@ -21,17 +21,17 @@ namespace Counter_8084W
                 pac8084WNet.pac8084W.ReadFreq(slotId, chipId, ref freq);
                 // The (short) cast keeps only the low 16 bits, so a frequency above 32767 appears
                 // negative in the register and one above 65535 wraps.
-                op.WriteOneInt16Reg(_RegType.AIReg, 0, (short)freq);
+                op.WriteOneInt16Reg(_RegType.tAI, 0, (short)freq);
 
                 //ReadBits(讀取的暫存器類型，起始位, 長度, 緩衝區)
-                op.ReadBits(_RegType.DIReg, 0, 2, values);
+                op.ReadBits(_RegType.tDI, 0, 2, values);
                 // Only the first of the two bits read acts as the clear flag.
                 if (values[0] != 0)
                 {
                     //歸零
                     pac8084WNet.pac8084W.ClrCnt(slotId, chipId);
                     //歸零旗標
-                    op.WriteOneBit(_RegType.DIReg, 0, 0);
+                    op.WriteOneBit(_RegType.tDI, 0, 0);
                 }
                 // Sets the 200 ms polling period.
                 Thread.Sleep(200);

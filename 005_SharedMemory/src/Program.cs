@@ -17,7 +17,7 @@ namespace SharedMemory
 
             try
             {
-                myclass.WriteBits(_RegType.R, 600000, 8, pOutdata);
+                myclass.WriteBits(_RegType.tDO, 600000, 8, pOutdata);
                 // Hex of the first byte, to compare with the read-back print.
                 Console.WriteLine(pOutdata[0].ToString("X"));
 
@@ -25,7 +25,7 @@ namespace SharedMemory
                 // just written.
                 for (int i = 0; i < 8; i++) pOutdata[i] = 0;
 
-                myclass.ReadBits(_RegType.R, 600000, 8, pOutdata);
+                myclass.ReadBits(_RegType.tDO, 600000, 8, pOutdata);
                 Console.WriteLine(pOutdata[0].ToString("X"));
             }
             catch (Exception ex)

@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds every project of Embedded.sln and the native stand-ins into bin/.
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p bin
+for name in SharedMemoryCE6 SharedMemory sharedmemory; do
+  gcc -shared -fPIC -O2 -Wall -o "bin/lib$name.so" stubs/native/sharedmemory.c
+done
+dotnet build Embedded.sln -nologo -v q -clp:ErrorsOnly

@@ -1,0 +1,8 @@
+#!/usr/bin/env bash
+# Runs a program of bin/ by name, from bin/ (so files beside the program and COM port links there
+# are found): ./run.sh Counter8084W, ./run.sh SharedMemory, ...
+set -euo pipefail
+cd "$(dirname "$0")/bin"
+name=$1; shift
+export MONO_IOMAP=all
+exec mono --debug "$name.exe" "$@"
