@@ -315,7 +315,7 @@ namespace MathCurve
                         TagValues[1] = (short)rd.Next(mathCurveDriver.Device[i].Amplitude);
 
                         //將設備數值寫入共享內存中
-                        RegOperator.WriteInt16Regs(SharedMemory._RegType.InputRegister, mathCurveDriver.Device[i].Channel[0].InputRegisterPointer, 2, TagValues);
+                        RegOperator.WriteInt16Regs(SharedMemory._RegType.tAI, mathCurveDriver.Device[i].Channel[0].InputRegisterPointer, 2, TagValues);
                     }//控制設備的for迴圈結束//
                 }//if (mathCurveDriver.DeviceNum > 0)
 

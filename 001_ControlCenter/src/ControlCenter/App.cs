@@ -15,10 +15,9 @@ namespace ControlCenter
             {
                 if (_path == "")
                 {
-                    string assemblyDir = System.IO.Path.GetDirectoryName(
-                        System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    // CodeBase is a file URI, which GetDirectoryName turns into "file:\C:\dir";
-                    // removing "file:\" leaves a plain folder path.
+                    // CodeBase is a file URI; its local path gives the program's folder.
+                    string assemblyDir = System.IO.Path.GetDirectoryName(new Uri(
+                        System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     _path = assemblyDir.Replace("file:\\", "") + "\\";
                 }
                 return _path;
