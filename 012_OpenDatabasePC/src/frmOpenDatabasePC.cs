@@ -32,7 +32,7 @@ namespace OpenDatabasePC
         private void menuItemDatabaseOpen_Click(object sender, EventArgs e)
         {
             openFileDialogDb.Filter = "Database File (*.sdf)|*.sdf";
-            openFileDialogDb.InitialDirectory = App.app.path();
+            openFileDialogDb.InitialDirectory = ScanEngine.app.path();
             openFileDialogDb.FileName = "";
             if (openFileDialogDb.ShowDialog() == DialogResult.OK)
             {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Reflection;
+using eLogger;
 
 namespace OpenDatabase
 {

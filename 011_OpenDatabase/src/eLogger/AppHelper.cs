@@ -8,8 +8,8 @@ namespace eLogger {
 		public static string GetAppFolder() {
 			string tmpPath;
 			
-			// CodeBase is the assembly location as a path or URI; only its directory part is kept.
-			tmpPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			// CodeBase is the assembly location as a URI; the directory of its local path is kept.
+			tmpPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			
 			// A trailing backslash is appended so callers can concatenate a file name directly.
 			tmpPath += "\\";

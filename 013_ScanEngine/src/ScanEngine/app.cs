@@ -11,7 +11,7 @@ namespace ScanEngine
         /// </summary>
         public static string path()
         {
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string path = Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             path += @"\";
             return path;
         }
