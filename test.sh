@@ -6,6 +6,11 @@ cd "$(dirname "$0")"
 ./build.sh || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
+
+# The private MariaDB server of the DatabaseReport tests.
+db=$(mktemp -d)
+trap 'kill $(cat "$db/pid" 2>/dev/null) 2>/dev/null; rm -rf "$db"' EXIT
+bash tests/DatabaseReport.Tests/mariadb.sh "$db" || exit 1
 log=$(mktemp)
 # one runner a test assembly: several in one runner crash mono
 for proj in tests/*/*.Tests.csproj; do

@@ -15,6 +15,7 @@ using MySql.Data.MySqlClient;
 using System.IO.Ports;
 
 using App.Strings;
+using Project;
 
 
 namespace DatabaseReport
@@ -726,10 +727,12 @@ namespace DatabaseReport
                     // per connection is allowed.
                     for ( int i = 0; i < group.Count; i++)
                     {
-                        strCommand = "select name from sys.tables where database_id=DB_ID(@dbName)";
+                        // sys.tables lists the tables of the current database, so the connection
+                        // moves to each database in turn.
+                        strCommand = "select name from sys.tables";
                         sqlCommand.CommandText = strCommand;
                         sqlCommand.Parameters.Clear();
-                        sqlCommand.Parameters.AddWithValue("@dbName", group[i].dbName);
+                        sqlConn.ChangeDatabase(group[i].dbName);
                         sqlData = sqlCommand.ExecuteReader();
                         List<string> tbList = new List<string>();
                         while (sqlData.Read())
@@ -781,11 +784,10 @@ namespace DatabaseReport
                     myConn.Open();
 
                     //查询执行命令
-                    string strCommand = "select TABLE_NAME from information_schema.TABLES where TABLE_SCHEMA=@schema";
+                    // Lists the server's databases (schemas), leaving out the system ones, as the
+                    // SQL Server branch does; each one's tables are listed below.
+                    string strCommand = "select SCHEMA_NAME from information_schema.SCHEMATA where SCHEMA_NAME not in ('information_schema', 'mysql', 'performance_schema', 'sys')";
                     MySqlCommand myCommand = new MySqlCommand(strCommand, myConn);
-                    // DbName comes from the saved MySQL settings or from the last query. When it
-                    // is null, an empty string is bound instead.
-                    myCommand.Parameters.AddWithValue("@schema", DbName ?? "");
                     MySqlDataReader myData = myCommand.ExecuteReader();
 
                     while (myData.Read())

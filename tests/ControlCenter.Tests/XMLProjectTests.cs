@@ -40,6 +40,7 @@ public class XMLProjectTests
         Assert.Equal("True", loaded.GetSystem("AutoUpdate"));
         Assert.Equal("localhost", loaded.GetSQLValue("mysql", "host"));
         Assert.Equal("", loaded.GetSQLValue("mssql", "host"));
+        Assert.Equal("", loaded.GetSQLValue("mssql", "port"));
 
         Assert.True(loaded.DeviceRemove("ModbusTcp", "IP1ID1"));
         Assert.False(loaded.DeviceRemove("ModbusTcp", "IP1ID1"));
