@@ -6,4 +6,5 @@ mkdir -p bin
 for name in SharedMemoryCE6 SharedMemory sharedmemory; do
   gcc -shared -fPIC -O2 -Wall -o "bin/lib$name.so" stubs/native/sharedmemory.c
 done
+gcc -shared -fPIC -O2 -Wall -o bin/libptyshim.so stubs/native/ptyshim.c -ldl
 dotnet build Embedded.sln -nologo -v q -clp:ErrorsOnly

@@ -5,4 +5,6 @@ set -euo pipefail
 cd "$(dirname "$0")/bin"
 name=$1; shift
 export MONO_IOMAP=all
+# serial ports on a pty (stubs/native/ptyshim.c)
+export LD_PRELOAD=$PWD/libptyshim.so
 exec mono --debug "$name.exe" "$@"

@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 ./build.sh || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
+# serial ports on a pty (stubs/native/ptyshim.c)
+export LD_PRELOAD=$PWD/bin/libptyshim.so
 
 # The private MariaDB server of the DatabaseReport tests.
 db=$(mktemp -d)

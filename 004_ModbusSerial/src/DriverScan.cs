@@ -100,14 +100,14 @@ namespace ModbusSerial
                                         tmpCoilStatus[x] = 0x00;
                                 }
 
-                                RegOperator.WriteBits(_RegType.Coil, memoryStartAddress, dataLength, tmpCoilStatus);
+                                RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, tmpCoilStatus);
                                 break;
                             case RegType.HoldingRegister:
                                 ushort[] holdingRegisters = master.ReadHoldingRegisters(id, (ushort)startAddress, (ushort)dataLength);
                                 for (int x = 0; x < dataLength; x++)
                                     tmpHoldingRegister[x] = (Int16)holdingRegisters[x];
 
-                                RegOperator.WriteInt16Regs(_RegType.HoldingRegister, memoryStartAddress, dataLength, tmpHoldingRegister);
+                                RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, tmpHoldingRegister);
                                 break;
                         }
                     }
@@ -162,7 +162,7 @@ namespace ModbusSerial
                             switch (regType)
                             {
                                 case RegType.CoilStatus:
-                                    RegOperator.ReadBits(_RegType.Coil, memoryStartAddress, dataLength, readCoil);
+                                    RegOperator.ReadBits(_RegType.tDO, memoryStartAddress, dataLength, readCoil);
 
                                     for (int x = 0; x < dataLength; x++)
                                     {
@@ -180,23 +180,23 @@ namespace ModbusSerial
                                     // the shadow take the value the device actually holds, even
                                     // when a write was refused.
                                     readCoilStatus = master.ReadCoils(id, (ushort)startAddress, (ushort)dataLength);
-                                    RegOperator.WriteBits(_RegType.Coil, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
+                                    RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
                                     Array.Copy(boolArrToByteArr(readCoilStatus), tmpCoilStatus, dataLength);
                                     readDOCount++;
 
                                     break;
                                 case RegType.InputStatus:
                                     readInputStatus = master.ReadInputs(id, (ushort)startAddress, (ushort)dataLength);
-                                    RegOperator.WriteBits(_RegType.Input, memoryStartAddress, dataLength, boolArrToByteArr(readInputStatus));
+                                    RegOperator.WriteBits(_RegType.tDI, memoryStartAddress, dataLength, boolArrToByteArr(readInputStatus));
                                     readDICount++;
                                     break;
                                 case RegType.InputRegister:
                                     readInputRegister = master.ReadInputRegisters(id, (ushort)startAddress, (ushort)dataLength);
-                                    RegOperator.WriteInt16Regs(_RegType.InputRegister, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
+                                    RegOperator.WriteInt16Regs(_RegType.tAI, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     readAICount++;
                                     break;
                                 case RegType.HoldingRegister:
-                                    RegOperator.ReadInt16Regs(_RegType.HoldingRegister, memoryStartAddress, dataLength, readHolding);
+                                    RegOperator.ReadInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, readHolding);
 
                                     for(int x = 0; x < dataLength; x++)
                                     {
@@ -208,7 +208,7 @@ namespace ModbusSerial
                                     }
 
                                     readInputRegister = master.ReadHoldingRegisters(id, (ushort)startAddress, (ushort)dataLength);
-                                    RegOperator.WriteInt16Regs(_RegType.HoldingRegister, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
+                                    RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     Array.Copy(ushortArrToShortArr(readInputRegister), tmpHoldingRegister, dataLength);
                                     readAOCount++;
                                     break;
@@ -224,20 +224,20 @@ namespace ModbusSerial
                                 case RegType.CoilStatus:
                                     Array.Clear(readCoil, 0, dataLength);
                                     Array.Clear(tmpCoilStatus, 0, dataLength);
-                                    RegOperator.WriteBits(_RegType.Coil, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
+                                    RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
                                     break;
                                 case RegType.InputStatus:
                                     Array.Clear(readInputStatus, 0, dataLength);
-                                    RegOperator.WriteBits(_RegType.Input, memoryStartAddress, dataLength, boolArrToByteArr(readInputStatus));
+                                    RegOperator.WriteBits(_RegType.tDI, memoryStartAddress, dataLength, boolArrToByteArr(readInputStatus));
                                     break;
                                 case RegType.InputRegister:
                                     Array.Clear(readInputRegister, 0, dataLength);
-                                    RegOperator.WriteInt16Regs(_RegType.InputRegister, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
+                                    RegOperator.WriteInt16Regs(_RegType.tAI, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     break;
                                 case RegType.HoldingRegister:
                                     Array.Clear(readHolding, 0, dataLength);
                                     Array.Clear(tmpHoldingRegister, 0, dataLength);
-                                    RegOperator.WriteInt16Regs(_RegType.HoldingRegister, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
+                                    RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     break;
                             }
                         }

@@ -16,6 +16,7 @@ namespace Tests
             {
                 WorkingDirectory = workingFolder ?? Bin,
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };

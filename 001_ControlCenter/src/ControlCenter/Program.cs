@@ -50,6 +50,7 @@ namespace ControlCenter
 			project.ProjectFilePath = projectFile;
 			List<IDriver> drivers = new List<IDriver>();
 			drivers.Add(new MathCurve.Driver());
+			drivers.Add(new ModbusSerial.Driver());
 			foreach (IDriver driver in drivers)
 			{
 				project.DriverKey = driver.GetType().Namespace;
