@@ -30,7 +30,7 @@ public class DatabaseReportTests : IDisposable
 
     T Get<T>(string name)
     {
-        return FileDialogs.Field<T>(form, name);
+        return Dialogs.Field<T>(form, name);
     }
 
     void Connect(string password)
@@ -40,7 +40,7 @@ public class DatabaseReportTests : IDisposable
         Get<TextBox>("txtPort").Text = "3307";
         Get<TextBox>("txtUName").Text = "report";
         Get<TextBox>("txtPwd").Text = password;
-        FileDialogs.Click(form, "btnConn_Click");
+        Dialogs.Click(form, "btnConn_Click");
     }
 
     void Query(string table, string range)
@@ -52,7 +52,7 @@ public class DatabaseReportTests : IDisposable
         Get<DateTimePicker>("dtPkStart").Value = new DateTime(2026, 12, 1);
         Get<DateTimePicker>("dtPkEnd").Value = new DateTime(2026, 12, 3, 9, 0, 0);
         Get<RadioButton>(range).Checked = true;
-        FileDialogs.Click(form, "btnQuery_Click");
+        Dialogs.Click(form, "btnQuery_Click");
     }
 
     object[] Column(int index)
@@ -89,7 +89,7 @@ public class DatabaseReportTests : IDisposable
         Connect("report-pass");
         Query("tank", "rdBNone");
 
-        FileDialogs.Click(form, "btnTrend_Click");
+        Dialogs.Click(form, "btnTrend_Click");
         var trend = Application.OpenForms.OfType<frmTrend>().Single();
         try
         {
@@ -104,7 +104,7 @@ public class DatabaseReportTests : IDisposable
         }
 
         string csv = Path.Combine(Programs.TempFolder(), "tank.csv");
-        FileDialogs.Click(form, "btnOutput_Click", csv);
+        Dialogs.Click(form, "btnOutput_Click", csv);
         Assert.Equal(new[] { ",level,temp", "2026/12/01 00:00:00,2,20", "2026/12/02 12:30:00,3,21.5", "2026/12/03 08:00:00,4.5,-2" },
             File.ReadAllLines(csv));
     }
@@ -122,10 +122,10 @@ public class DatabaseReportTests : IDisposable
         using (var again = new frmMain())
         {
             again.Show();
-            Assert.True(FileDialogs.Field<RadioButton>(again, "rdBMYSQL").Checked);
-            Assert.Equal("report", FileDialogs.Field<TextBox>(again, "txtUName").Text);
-            Assert.Equal("report-pass", FileDialogs.Field<TextBox>(again, "txtPwd").Text);
-            Assert.Equal("3307", FileDialogs.Field<TextBox>(again, "txtPort").Text);
+            Assert.True(Dialogs.Field<RadioButton>(again, "rdBMYSQL").Checked);
+            Assert.Equal("report", Dialogs.Field<TextBox>(again, "txtUName").Text);
+            Assert.Equal("report-pass", Dialogs.Field<TextBox>(again, "txtPwd").Text);
+            Assert.Equal("3307", Dialogs.Field<TextBox>(again, "txtPort").Text);
         }
     }
 
@@ -138,7 +138,7 @@ public class DatabaseReportTests : IDisposable
         Get<TextBox>("txtPort").Text = "3307";
         Get<TextBox>("txtUName").Text = "report";
         Get<TextBox>("txtPwd").Text = "wrong";
-        FileDialogs.Click(form, "btnConn_Click", dialog => { message = FileDialogs.Text(dialog); dialog.Close(); });
+        Dialogs.Click(form, "btnConn_Click", dialog => { message = Dialogs.Text(dialog); dialog.Close(); });
         Assert.Contains("Note", message);
         Assert.Contains("Access denied", message);
         Assert.Empty(Get<ComboBox>("cbDbName").Items);

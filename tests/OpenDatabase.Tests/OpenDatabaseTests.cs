@@ -42,9 +42,9 @@ public class OpenDatabaseTests
         form.Show();
         try
         {
-            var pages = FileDialogs.Field<MenuItem>(form, "menuItemSelectPage");
-            var grid = FileDialogs.Field<DataGrid>(form, "dataGrid");
-            FileDialogs.Click(form, "menuItemDatabaseOpen_Click", MakeDatabase(Logger));
+            var pages = Dialogs.Field<MenuItem>(form, "menuItemSelectPage");
+            var grid = Dialogs.Field<DataGrid>(form, "dataGrid");
+            Dialogs.Click(form, "menuItemDatabaseOpen_Click", MakeDatabase(Logger));
             Assert.Equal(new[] { "Boiler", "Tank]1" }, pages.MenuItems.Cast<MenuItem>().Select(m => m.Text));
 
             pages.MenuItems[0].PerformClick();
@@ -60,7 +60,7 @@ public class OpenDatabaseTests
             Assert.Equal("Level(m)", grid.TableStyles[0].GridColumnStyles[1].HeaderText);
             Assert.Equal(7.0, System.Convert.ToDouble(((DataView)grid.DataSource)[0]["c1"]));
 
-            FileDialogs.Click(form, "menuItemDatabaseOpen_Click", MakeDatabase("INSERT INTO PageTableName VALUES (1, 'Other')"));
+            Dialogs.Click(form, "menuItemDatabaseOpen_Click", MakeDatabase("INSERT INTO PageTableName VALUES (1, 'Other')"));
             Assert.Equal(new[] { "Other" }, pages.MenuItems.Cast<MenuItem>().Select(m => m.Text));
         }
         finally

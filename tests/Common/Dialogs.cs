@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace Tests
 {
     /// <summary>Runs a form's handlers and answers the dialogs they open, as a user would.</summary>
-    public static class FileDialogs
+    public static class Dialogs
     {
         /// <summary>Runs the handler; the first dialog it opens is given to answer, then closed if still open.</summary>
         public static void Click(Form form, string handler, Action<Form> answer)
