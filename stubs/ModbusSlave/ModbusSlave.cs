@@ -35,8 +35,10 @@ namespace ModbusSlave
             bool ascii = args[1].ToUpperInvariant() == "ASCII";
             foreach (string id in args[2].Split(','))
                 devices[byte.Parse(id)] = new Device();
-            var port = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            var server = new Thread(() => Serve(port, ascii)) { IsBackground = true };
+            // separate streams: a FileStream that reads and writes a tty writes its read-ahead back
+            var input = new FileStream(args[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+            var output = new FileStream(args[0], FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            var server = new Thread(() => Serve(input, output, ascii)) { IsBackground = true };
             server.Start();
 
             string line;
@@ -70,11 +72,11 @@ namespace ModbusSlave
             }
         }
 
-        static void Serve(Stream port, bool ascii)
+        static void Serve(Stream input, Stream port, bool ascii)
         {
             while (true)
             {
-                byte[] request = ascii ? ReadAscii(port) : ReadRtu(port);
+                byte[] request = ascii ? ReadAscii(input) : ReadRtu(input);
                 Device device;
                 if (request == null || !devices.TryGetValue(request[0], out device))
                     continue;

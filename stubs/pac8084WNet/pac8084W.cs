@@ -1,7 +1,7 @@
 // Stand-in for the 8084W counter/frequency module library (pac8084WNet), a device that can't be
-// had here. Its input is a simulated pulse signal: the frequency in Hz is read from the text file
-// "pac8084W.signal" in the working folder (a missing or unreadable file means 0 Hz); the count
-// grows by that frequency over the time that passes, and ClrCnt clears it.
+// had here. Its input is a simulated pulse signal on every channel: the frequency in Hz is read
+// from the text file "pac8084W.signal" in the working folder (a missing or unreadable file means
+// 0 Hz); the count grows by that frequency over the time that passes, and ClrCnt clears it.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -42,6 +42,39 @@ namespace pac8084WNet
         {
             Advance();
             count = 0;
+            return 0;
+        }
+
+        public static int Init(int slot)
+        {
+            return 0;
+        }
+
+        /// <summary>The count, and its low 16 bits as the channel value.</summary>
+        public static int ReadPulseDir(int slot, int channel, ref int counter, ref short value)
+        {
+            Advance();
+            counter = (int)count;
+            value = (short)counter;
+            return 0;
+        }
+
+        public static int ReadUpDown(int slot, int channel, ref int counter, ref short value)
+        {
+            return ReadPulseDir(slot, channel, ref counter, ref value);
+        }
+
+        public static int ReadABPhase(int slot, int channel, ref int counter, ref short value)
+        {
+            return ReadPulseDir(slot, channel, ref counter, ref value);
+        }
+
+        /// <summary>The count and the input level (high while the signal has a frequency).</summary>
+        public static int ReadUpCnt(int slot, int channel, ref uint counter, ref ushort level)
+        {
+            Advance();
+            counter = (uint)count;
+            level = (ushort)(Frequency() > 0 ? 1 : 0);
             return 0;
         }
     }

@@ -4,8 +4,7 @@ using System.Text;
 using System.Threading;
 using pac8017HNet;
 using pac8084WNet;
-using XPacNET;
-using SharedRegNetCE6;
+using WinPacNet;
 using SharedMemory;
 namespace ScanEngine
 {
@@ -156,12 +155,12 @@ namespace ScanEngine
 								{
 									case "0P0":
 										UInt32 diVal = 0, ioVal = 0;
-										IntPtr hCom = XPacNET.XPac.uart_Open("");
+										IntPtr hCom = WinPacNet.WinPAC.uart_Open("");
 
 										if (curIO.DOCh == 0)
-											XPac.pac_ReadDI(hCom, curIO.SlotLocate, curIO.DICh, ref diVal);
+											WinPAC.pac_ReadDI(hCom, curIO.SlotLocate, curIO.DICh, ref diVal);
 										else
-											XPac.pac_ReadDIO(hCom, curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref diVal, ref ioVal);
+											WinPAC.pac_ReadDIO(hCom, curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref diVal, ref ioVal);
 
 										// One byte per input channel is filled from diVal by
 										// MISC.ToBinary before the coils are written.
@@ -282,12 +281,12 @@ namespace ScanEngine
 									{
 										case "0P0":
 											UInt32 diVal = 0, ioVal = 0;
-											IntPtr hCom = XPacNET.XPac.uart_Open("");
+											IntPtr hCom = WinPacNet.WinPAC.uart_Open("");
 
 											if (io.DOCh == 0)
-												XPac.pac_ReadDI(hCom, io.SlotLocate, io.DICh, ref diVal);
+												WinPAC.pac_ReadDI(hCom, io.SlotLocate, io.DICh, ref diVal);
 											else
-												XPac.pac_ReadDIO(hCom, io.SlotLocate, io.DICh, io.DOCh, ref diVal, ref ioVal);
+												WinPAC.pac_ReadDIO(hCom, io.SlotLocate, io.DICh, io.DOCh, ref diVal, ref ioVal);
 
 											byte[] bits = new byte[io.DICh];
 											MISC.ToBinary(io.DICh, diVal, ref bits);
@@ -403,7 +402,7 @@ namespace ScanEngine
 					// from the last one selected, which avoids a backplane call for every command.
 					if (this.preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
 					{
-						XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+						WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
 						this.preSlotIndex = CurCmdInfo.slotIndex;
 					}
 					if (_IOPort.IsOpen)
@@ -432,10 +431,11 @@ namespace ScanEngine
 						CurCmdInfo.useTypeCode = CurCmdInfo.readTypeCode;
 
 						DeviceIO ioarr = (DeviceIO)ioList[CurCmdInfo.searchIndex];
-						// IOType 0 modules are read directly by Do8K, so the serial poll only
-						// steps past their commands.
+						// IOType 0 modules are read through the local bus libraries in Do8K,
+						// not over the serial port, so no reply is awaited.
 						if (ioarr.IOType == 0)
 						{
+							Do8K();
 							cmdListIndex++;
 							CanSendCmd = true;
 						}
@@ -454,7 +454,7 @@ namespace ScanEngine
 										scanTime = GetTickCount();
 										if (this.preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
 										{
-											XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+											WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
 											this.preSlotIndex = CurCmdInfo.slotIndex;
 										}
 										if (_IOPort.IsOpen)
@@ -502,7 +502,7 @@ namespace ScanEngine
 								CurCmdInfo.lastUpdateTime = GetTickCount();
 								if (this.preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
 								{
-									XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+									WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
 									this.preSlotIndex = CurCmdInfo.slotIndex;
 								}
 								if (_IOPort.IsOpen)
@@ -864,7 +864,7 @@ namespace ScanEngine
 			}
 			else
 			{
-				if (cInfo.regType == (short)_RegType.InputRegs_1x)
+				if (cInfo.regType == (short)_RegType.tDI)
 				{
 					short packInValLen = MISC.getByte(io.DICh);
 					short packOutValLen = MISC.getByte(io.DOCh);
@@ -894,7 +894,7 @@ namespace ScanEngine
 						}
 					}
 				}
-				else if (cInfo.regType == (short)_RegType.CoilsRegs_0x)
+				else if (cInfo.regType == (short)_RegType.tDO)
 				{
 					short packInValLen = MISC.getByte(io.DICh);
 					short packOutValLen = MISC.getByte(io.DOCh);
@@ -1033,7 +1033,7 @@ namespace ScanEngine
 						}
 					}
 				}
-				else if (cInfo.regType == (short)_RegType.HoldRegs_4x)
+				else if (cInfo.regType == (short)_RegType.tAO)
 				{
 					short[] hexData = new short[(cInfo.requestCount * (cInfo.dataSize / 2))];
 					if (cInfo.useProtocol == 0)
@@ -1152,7 +1152,7 @@ namespace ScanEngine
 						}
 					}
 				}
-				else if (cInfo.regType == (short)_RegType.InputRegs_Float_30x)
+				else if (cInfo.regType == (short)_RegType.tAI)
 				{
 					short[] hexData = new short[1];
 					float[] outFValue = new float[1];

@@ -136,14 +136,16 @@ namespace ScanEngine
             {
                 DeviceIO io = new DeviceIO(index, i, configFileName);
 
-                // cmdCount is summed here but read nowhere else in this constructor.
+                // cmdCount sums the interface's commands for its total service count.
                 cmdCount += io.CmdCnt;
+                sm.SaveInterfaceDeviceServiceStartReg(index, i, io.CmdCnt);
                 if (io.IOType == 0)
                 {
                     backplaneBus = 1;
                 }
                 ioList.Add(io);
             }
+            sm.SaveInterfaceTotalServiceCnt(index, cmdCount);
             txt.Close();
         }
 

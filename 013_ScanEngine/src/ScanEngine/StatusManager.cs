@@ -61,9 +61,8 @@ namespace ScanEngine
             for (Int16 i = 0; i < temp[0]; i++)
             {
                 Int16[] status = new Int16[1];
-                // This loop steps 6 registers per interface, while the interface block elsewhere
-                // uses 7.
-                sm.ReadInt16Regs((_RegType)SystemReg, InterfaceSecReg + i * 6, 1, status);
+                // Each interface block is 7 registers, its port number first.
+                sm.ReadInt16Regs((_RegType)SystemReg, InterfaceSecReg + i * 7, 1, status);
                 portArrayList[i] = status[0];
             }
             return ret;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Threading;
 using System.Runtime;
-using XPacNET;
+using WinPacNet;
 using pac8024WNet;
 using pac8084WNet;
 
@@ -61,7 +61,7 @@ namespace ScanEngine
                 SharedMemory.SharedMemOperator operater = new SharedMemory.SharedMemOperator();
                 short[] tempData = new short[2] { 1, 0 };
                 // set EngineStatus
-                operater.WriteInt16Regs(SharedMemory._RegType.HoldingReg, 30000, 2, tempData);
+                operater.WriteInt16Regs(SharedMemory._RegType.tAO, 30000, 2, tempData);
 
                 ThreadFlag = true;
                 EngineThread = new Thread(new ThreadStart(ScanEngineCycle));
@@ -167,7 +167,7 @@ namespace ScanEngine
                                     short len = (short)(dev.DOCh);
                                     byte[] data = new byte[len];
                                     UInt32 outData;
-                                    com.memOperator.ReadBits(SharedMemory._RegType.Input, cmd.memoryOffset, cmd.effectCount, data);
+                                    com.memOperator.ReadBits(SharedMemory._RegType.tDI, cmd.memoryOffset, cmd.effectCount, data);
                                     // Packs the DOCh bits read from memory into one word. A write
                                     // happens only when this word differs from the last value
                                     // sent.
@@ -176,8 +176,8 @@ namespace ScanEngine
                                     {
                                         if ((dev.IOType == 0))
                                         {
-                                        IntPtr comhook = XPac.uart_Open("");
-                                        XPac.pac_WriteDO(comhook, dev.SlotLocate, dev.DOCh, outData);
+                                        IntPtr comhook = WinPAC.uart_Open("");
+                                        WinPAC.pac_WriteDO(comhook, dev.SlotLocate, dev.DOCh, outData);
                                         }//if (dev.IOType == 0)
                                         else //zigBee協定 (for i8246M)
                                         {

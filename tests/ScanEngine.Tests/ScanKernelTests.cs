@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using ScanKey;
+using SharedMemory;
+using Tests;
+using Xunit;
+
+/// <summary>
+/// The engine through ScanKernel on the sample Config.ini (with a second interface on port 5 that
+/// is not started), the remote modules answered by the ScanDevice stand-in on a pty.
+/// </summary>
+public class ScanKernelTests : IDisposable
+{
+    readonly SharedMemOperator memory = new SharedMemOperator();
+    readonly string dir = Programs.TempFolder();
+    readonly string previousFolder = Environment.CurrentDirectory;
+    readonly SerialPair pair;
+    readonly Process device;
+    ScanKernel kernel;
+
+    public ScanKernelTests()
+    {
+        string config = File.ReadAllText(Path.Combine(Programs.Bin, "Config.ini"))
+            .Replace("InterfaceCount=1", "InterfaceCount=2") + "\n[Interface_(1)]\nInterfaceType=0\nPort=5\nDeviceCount=0\n";
+        File.WriteAllText(Path.Combine(dir, "Config.ini"), config);
+        File.WriteAllText(Path.Combine(dir, "pac8017H.signal"), "-1234");
+        File.WriteAllText(Path.Combine(dir, "pac8084W.signal"), "70000");
+        memory.WriteBits(_RegType.tDI, 100, 8, new byte[8]);
+        memory.WriteBits(_RegType.tDI, 200, 8, new byte[8]);
+        memory.WriteInt16Regs(_RegType.tAO, 100, 12, new short[12]);
+        pair = new SerialPair(dir, "COM1");
+        device = Programs.Start("ScanDevice", dir, pair.Device, "01:dio", "02:ai", "03:counter:2", "04:ao:2");
+        foreach (string set in new[] { "di 01 129", "ai 02 1 -300", "counter 03 0 65537" })
+            device.StandardInput.WriteLine(set);
+        // COM1 and the signal files are opened relative to the working folder
+        Environment.CurrentDirectory = dir;
+    }
+
+    public void Dispose()
+    {
+        if (kernel != null)
+        {
+            kernel.sk_StopScan(0);
+            kernel.sk_ShutDown();
+        }
+        Environment.CurrentDirectory = previousFolder;
+        Programs.Stop(device);
+        pair.Dispose();
+    }
+
+    void Start()
+    {
+        kernel = new ScanKernel();
+        Assert.True(kernel.sk_Init(Path.Combine(dir, "Config.ini").Replace('/', '\\'), false));
+        Assert.True(kernel.sk_StartScan(0));
+    }
+
+    void Stop()
+    {
+        kernel.sk_StopScan(0);
+        kernel.sk_ShutDown();
+        kernel = null;
+    }
+
+    short ReadStatus(short deviceIndex, short serviceIndex)
+    {
+        short writeStatus = 0, readStatus = 0;
+        kernel.sk_GetServiceInfo(0, deviceIndex, serviceIndex, ref writeStatus, ref readStatus);
+        return readStatus;
+    }
+
+    string NextLine(int milliseconds)
+    {
+        var read = device.StandardOutput.ReadLineAsync();
+        return read.Wait(milliseconds) ? read.Result : null;
+    }
+
+    [Fact]
+    public void ScansInputsIntoSharedMemoryAndSendsAChangedDOOnce()
+    {
+        Start();
+        short count = 0;
+        kernel.sk_GetInterfaceCount(ref count);
+        Assert.Equal(2, count);
+        short[] ports = null;
+        new ScanEngine.StatusManager(false).GetInterfaceCount(ref ports, ref count);
+        Assert.Equal(new short[] { 1, 5 }, ports);
+        short devices = 0;
+        string[] ids = new string[7];
+        kernel.GetInterfaceDeviceList(0, ref devices, ref ids);
+        Assert.Equal(new[] { "DIO", "AI", "Counter", "AO", "8055", "8017H", "8084W" }, ids);
+
+        var di = new byte[8];
+        var ai = new short[4];
+        var counter = new short[2];
+        var slotAI = new short[1];
+        var frequency = new short[2];
+        Assert.True(Programs.WaitFor(() =>
+        {
+            memory.ReadBits(_RegType.tDI, 100, 8, di);
+            memory.ReadInt16Regs(_RegType.tAO, 100, 4, ai);
+            memory.ReadInt16Regs(_RegType.tAO, 110, 2, counter);
+            memory.ReadInt16Regs(_RegType.tAI, 300, 1, slotAI);
+            memory.ReadInt16Regs(_RegType.tAI, 310, 2, frequency);
+            // counter 65537 and frequency 70000 span two registers, the high word second
+            return di[0] == 1 && di[7] == 1 && di[1] == 0 && ai[1] == -300 && counter[1] == 1 && counter[0] == 1 &&
+                slotAI[0] == -1234 && frequency[1] == 1 && frequency[0] == 70000 - 65536;
+        }));
+
+        memory.WriteBits(_RegType.tDI, 200, 8, new byte[] { 0, 1, 0, 0, 0, 0, 0, 1 });
+        string line;
+        do line = NextLine(5000); while (line != null && !line.StartsWith("write do"));
+        Assert.Equal("write do 01 130", line);
+        do line = NextLine(1000); while (line != null && !line.StartsWith("write do"));
+        Assert.Null(line);
+    }
+
+    [Fact]
+    public void AnErrorReplyAndATimeoutSetTheCommandStatus()
+    {
+        Start();
+        device.StandardInput.WriteLine("error 02 1");
+        Assert.True(Programs.WaitFor(() => ReadStatus(1, 0) == 12));
+        Stop();
+
+        device.StandardInput.WriteLine("error 02 0");
+        Start();
+        Assert.Equal(0, ReadStatus(2, 0));
+        device.StandardInput.WriteLine("silent 03 1");
+        Assert.True(Programs.WaitFor(() => ReadStatus(2, 0) == 15));
+    }
+}
