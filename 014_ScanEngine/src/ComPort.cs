@@ -188,14 +188,14 @@ namespace ScanEngine
                                 {
                                     UInt32 pIData = 0;
                                     UInt32 pIOData = 0;
-                                    IntPtr uartCtx = XPacNET.XPac.uart_Open("");
+                                    IntPtr uartCtx = WinPacNet.WinPAC.uart_Open("");
                                     if (curIO.DOCh == 0)
                                     {
-                                        int result = XPacNET.XPac.pac_ReadDI(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, ref pIData);
+                                        bool result = WinPacNet.WinPAC.pac_ReadDI(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, ref pIData);
                                     }
                                     else
                                     {
-                                        int result = XPacNET.XPac.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
+                                        bool result = WinPacNet.WinPAC.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
                                     }
                                     curIO.PreDIVal = pIData;
                                     switch (curIO.AOCh)
@@ -336,14 +336,14 @@ namespace ScanEngine
                                     {
                                         UInt32 pIData = 0;
                                         UInt32 pIOData = 0;
-                                        IntPtr uartCtx = XPacNET.XPac.uart_Open("");
+                                        IntPtr uartCtx = WinPacNet.WinPAC.uart_Open("");
                                         if (curIO.DOCh == 0)
                                         {
-                                            int result = XPacNET.XPac.pac_ReadDI(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, ref pIData);
+                                            bool result = WinPacNet.WinPAC.pac_ReadDI(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, ref pIData);
                                         }
                                         else
                                         {
-                                            int result = XPacNET.XPac.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
+                                            bool result = WinPacNet.WinPAC.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
                                         }
                                         curIO.PreDIVal = pIData;
                                         switch (curIO.AOCh)
@@ -481,7 +481,7 @@ namespace ScanEngine
                         // slotIndex of -1 means no slot switch.
                         if (preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
                         {
-                            XPacNET.XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+                            WinPacNet.WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
                             preSlotIndex = CurCmdInfo.slotIndex;
                         }
                         if (_IOPort.IsOpen)
@@ -533,7 +533,7 @@ namespace ScanEngine
                                         scanTime = GetTickCount();
                                         if (preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
                                         {
-                                            XPacNET.XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+                                            WinPacNet.WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
                                             preSlotIndex = CurCmdInfo.slotIndex;
                                         }
                                         if (_IOPort.IsOpen)
@@ -585,7 +585,7 @@ namespace ScanEngine
                                     CurCmdInfo.lastUpdateTime = GetTickCount();
                                     if (preSlotIndex != CurCmdInfo.slotIndex && CurCmdInfo.slotIndex != -1)
                                     {
-                                        XPacNET.XPac.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
+                                        WinPacNet.WinPAC.pac_ChangeSlot((byte)CurCmdInfo.slotIndex);
                                         preSlotIndex = CurCmdInfo.slotIndex;
                                     }
                                     if (_IOPort.IsOpen)
@@ -1016,7 +1016,7 @@ namespace ScanEngine
             }
             switch (cInfo.regType)
             {
-                case (short)SharedMemory._RegType.Counter://Counter
+                case (short)SharedMemory._RegType.tDI://Counter
                     {
                         short DILen = MISC.getByte(io.DICh);
                         short DOLen = MISC.getByte(io.DOCh);
@@ -1063,7 +1063,7 @@ namespace ScanEngine
                         }
                     }
                     break;
-                case (short)SharedMemory._RegType.Coil://Coil
+                case (short)SharedMemory._RegType.tDO://Coil
                     {
                         short DILen = MISC.getByte(io.DICh);
                         short DOLen = MISC.getByte(io.DOCh);
@@ -1283,7 +1283,7 @@ namespace ScanEngine
                         }
                     }
                     break;
-                case (short)SharedMemory._RegType.InputRegister:
+                case (short)SharedMemory._RegType.tAI:
                    {
                        // The buffer holds requestCount × (dataSize/2) words. The writes below fill
                        // value[0] and value[1] or up to AICh words, so the buffer must be at least
@@ -1487,7 +1487,7 @@ namespace ScanEngine
                        }
                     }
                     break;
-                case (short)SharedMemory._RegType.HoldRegister:
+                case (short)SharedMemory._RegType.tAO:
                     {
                         short[] value = new short[1];
                         float[] aoValue = new float[1];

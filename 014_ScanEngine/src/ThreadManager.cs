@@ -2,14 +2,14 @@ using System;
 using System.Collections;
 using System.Threading;
 using SharedMemory;        
-using XPacNET;
+using WinPacNet;
 using pac8084WNet;
 using pac8024WNet;
 namespace ScanEngine
 {
 	internal class ThreadManager : CollectionBase
 	{
-		private bool ThreadFlag;
+		public static bool ThreadFlag;
 		private Thread  EngineThread;
         private Thread MemoryThread;
         /// <summary>
@@ -68,7 +68,7 @@ namespace ScanEngine
                 w[1] = 0;
                 // Two words at H-register offset 30000 are written before the threads start, so
                 // they are already set when the loops first run.
-                SM.WriteInt16Regs(_RegType.eInt16RegsH, 30000, 2, w);
+                SM.WriteInt16Regs(_RegType.tAO, 30000, 2, w);
                 // Start a new thread.
                 ThreadFlag = true;
 				EngineThread = new Thread(new ThreadStart(ScanEngineCycle));
@@ -173,7 +173,7 @@ namespace ScanEngine
                                 {
                                     Int16 nBytes = _ioInfo.DOCh;
                                     byte[] memoryData = new byte[nBytes];
-                                    _com.memOperator.ReadBits(_RegType.eReadRegsB, _cmdInfo.memoryOffset, _cmdInfo.effectCount, memoryData);
+                                    _com.memOperator.ReadBits(_RegType.tDI, _cmdInfo.memoryOffset, _cmdInfo.effectCount, memoryData);
                                     // DecData is the DO image packed from shared memory. The
                                     // module is written only when it differs from PreDOVal, so an
                                     // unchanged image sends nothing.
@@ -182,8 +182,8 @@ namespace ScanEngine
                                     {
                                         if (_ioInfo.IOType == 0)
                                         {
-                                            IntPtr hCOM = XPac.uart_Open("");
-                                            XPac.pac_WriteDO(hCOM, _ioInfo.SlotLocate, _ioInfo.DOCh, DecData);
+                                            IntPtr hCOM = WinPAC.uart_Open("");
+                                            WinPAC.pac_WriteDO(hCOM, _ioInfo.SlotLocate, _ioInfo.DOCh, DecData);
                                         }
                                         else
                                         {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using ScanKey;
 using SharedMemory;
@@ -6,10 +7,10 @@ using SharedMemory;
 namespace ScanEngineExample
 {
     /// <summary>
-    /// The host's part for the scan engine: starts it on a config file (the first argument, else
-    /// Config.ini beside the program), prints the interface, device and service information and
-    /// the inputs in shared memory, writes outputs into shared memory, shows them reach the
-    /// modules, then stops. Offsets are those of the sample config.
+    /// The host's part for the scan engine (013, or 014 as ScanEngineDconExample): starts it on a
+    /// config file (the first argument, else Config.ini beside the program), prints the interface,
+    /// device and service information and the inputs in shared memory, writes outputs into shared
+    /// memory, shows them reach the modules, then stops. Offsets are those of the sample configs.
     /// </summary>
     class Program
     {
@@ -58,20 +59,20 @@ namespace ScanEngineExample
             Console.WriteLine("stopped");
         }
 
+        /// <summary>The registers the sample configs fill: AI and counters land in the AO area (013) or the AI area (014).</summary>
         static void PrintInputs()
         {
             byte[] di = new byte[8], slotDI = new byte[8];
-            short[] ai = new short[4], counter = new short[2], local = new short[1];
+            short[] aoArea = new short[12], aiArea = new short[12], slots = new short[12];
             memory.ReadBits(_RegType.tDI, 100, 8, di);
             memory.ReadBits(_RegType.tDI, 300, 8, slotDI);
-            memory.ReadInt16Regs(_RegType.tAO, 100, 4, ai);
-            memory.ReadInt16Regs(_RegType.tAO, 110, 2, counter);
-            memory.ReadInt16Regs(_RegType.tAI, 300, 1, local);
-            short[] frequency = new short[2];
-            memory.ReadInt16Regs(_RegType.tAI, 310, 2, frequency);
-            Console.WriteLine("module 01 DI " + string.Join("", di) + ", module 02 AI " + string.Join(" ", ai) +
-                ", module 03 counter 0 " + ((counter[1] << 16) | (ushort)counter[0]) + ", slot 1 DI " + string.Join("", slotDI) +
-                ", slot 2 AI " + local[0] + ", slot 3 frequency " + ((frequency[1] << 16) | (ushort)frequency[0]));
+            memory.ReadInt16Regs(_RegType.tAO, 100, 12, aoArea);
+            memory.ReadInt16Regs(_RegType.tAI, 100, 12, aiArea);
+            memory.ReadInt16Regs(_RegType.tAI, 300, 12, slots);
+            Console.WriteLine("DI 100-107 " + string.Join("", di) + "; AO area 100-103 " + string.Join(" ", aoArea.Skip(0).Take(4)) +
+                ", 110-111 " + string.Join(" ", aoArea.Skip(10).Take(2)) + "; AI area 100-103 " + string.Join(" ", aiArea.Skip(0).Take(4)) +
+                ", 110-111 " + string.Join(" ", aiArea.Skip(10).Take(2)) + "; slots: DI 300-307 " + string.Join("", slotDI) +
+                ", AI 300 " + slots[0] + ", AI 310-311 " + slots[10] + " " + slots[11]);
         }
     }
 }

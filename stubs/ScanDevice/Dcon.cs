@@ -1,10 +1,63 @@
+using System;
+using System.Globalization;
+using System.Text;
+
 namespace ScanDevice
 {
     partial class Program
     {
-        /// <summary>The answer to a DCON command (014's ComPort); none yet.</summary>
+        /// <summary>
+        /// The answer to a DCON command (014's ComPort and MemoryLoop): "@AA" reads DO and DI,
+        /// "@AA" + hex writes DO; "#AA" reads the AI channels, "#AAc" a counter, "#AAc" + value
+        /// writes an AO channel; "$AA8c" reads an AO channel back, "$AA6c" resets a counter,
+        /// "$AACc" clears a latch, "$AAL0"/"$AAL1" read the latched DI; "~AA..." is the watchdog.
+        /// </summary>
         static string DconAnswer(string command, string address, Module m)
         {
+            string body = command.Substring(3);
+            switch (command[0])
+            {
+                case '@':
+                    if (m.Kind != "dio")
+                        return null;
+                    if (body == "")
+                        return ">" + Hex(m.DO, 8) + Hex(m.DI, 8);
+                    m.DO = Convert.ToUInt32(body, 16);
+                    Print("write do " + address + " " + m.DO);
+                    return ">";
+                case '#':
+                    if (body == "" && m.Kind == "ai")
+                    {
+                        var values = new StringBuilder(">");
+                        foreach (int v in m.AI) values.Append(((ushort)v).ToString("X4"));
+                        return values.ToString();
+                    }
+                    if (body.Length == 1 && m.Kind == "counter")
+                        return ">" + ((uint)m.Counter[Convert.ToInt32(body, 16)]).ToString("X8");
+                    if (body.Length > 1 && m.Kind == "ao")
+                    {
+                        int channel = body[0] - '0';
+                        m.AO[channel] = double.Parse(body.Substring(1), CultureInfo.InvariantCulture);
+                        Print("write ao " + address + " " + channel + " " + m.AO[channel].ToString(CultureInfo.InvariantCulture));
+                        return ">";
+                    }
+                    return null;
+                case '$':
+                    if (body.Length == 2 && body[0] == '8' && m.Kind == "ao")
+                        return "!" + address + m.AO[Convert.ToInt32(body.Substring(1), 16)].ToString(m.Channels == 2 ? "+00.00;-00.00" : "+00.000;-00.000", CultureInfo.InvariantCulture);
+                    if (body.Length == 2 && body[0] == '6' && m.Kind == "counter")
+                    {
+                        int channel = Convert.ToInt32(body.Substring(1), 16);
+                        m.Counter[channel] = 0;
+                        Print("reset counter " + address + " " + channel);
+                        return "!" + address;
+                    }
+                    if ((body == "L0" || body == "L1") && m.Kind == "dio")
+                        return "!" + Hex(m.DO, 8) + Hex(m.DI, 8);
+                    return body.StartsWith("C") ? "!" + address : null;
+                case '~':
+                    return "!" + address;
+            }
             return null;
         }
     }

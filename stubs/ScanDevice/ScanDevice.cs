@@ -1,6 +1,7 @@
 // Stand-in for the remote I/O modules on the scan engine's serial port (the far end of a pty
 // pair): answers the text commands the engine's ComPort sends, each ended by a carriage return,
-// from simulated module state.
+// from simulated module state: 013's commands ("!AA...", "#AA0c", ":AA...") here, the DCON
+// commands of 014 in Dcon.cs.
 //
 //   mono ScanDevice.exe PORT ADDRESS:KIND[:CHANNELS] ...
 //

@@ -8,11 +8,22 @@ using Tests;
 using Xunit;
 
 /// <summary>
-/// The engine through ScanKernel on the sample Config.ini (with a second interface on port 5 that
-/// is not started), the remote modules answered by the ScanDevice stand-in on a pty.
+/// The engine through ScanKernel on the sample config (with a second interface on port 5 that is
+/// not started), the remote modules answered by the ScanDevice stand-in on a pty. Compiled for 013
+/// and, with DCON defined, for 014 on its DCON sample config.
 /// </summary>
 public class ScanKernelTests : IDisposable
 {
+#if DCON
+    const string SampleConfig = "ConfigDcon.ini";
+    const string FrequencyModule = "8084";
+    // where the sample config puts AI and counter values
+    const _RegType AnalogArea = _RegType.tAI;
+#else
+    const string SampleConfig = "Config.ini";
+    const string FrequencyModule = "8084W";
+    const _RegType AnalogArea = _RegType.tAO;
+#endif
     readonly SharedMemOperator memory = new SharedMemOperator();
     readonly string dir = Programs.TempFolder();
     readonly string previousFolder = Environment.CurrentDirectory;
@@ -22,14 +33,15 @@ public class ScanKernelTests : IDisposable
 
     public ScanKernelTests()
     {
-        string config = File.ReadAllText(Path.Combine(Programs.Bin, "Config.ini"))
+        string config = File.ReadAllText(Path.Combine(Programs.Bin, SampleConfig))
             .Replace("InterfaceCount=1", "InterfaceCount=2") + "\n[Interface_(1)]\nInterfaceType=0\nPort=5\nDeviceCount=0\n";
         File.WriteAllText(Path.Combine(dir, "Config.ini"), config);
         File.WriteAllText(Path.Combine(dir, "pac8017H.signal"), "-1234");
         File.WriteAllText(Path.Combine(dir, "pac8084W.signal"), "70000");
         memory.WriteBits(_RegType.tDI, 100, 8, new byte[8]);
         memory.WriteBits(_RegType.tDI, 200, 8, new byte[8]);
-        memory.WriteInt16Regs(_RegType.tAO, 100, 12, new short[12]);
+        memory.WriteInt16Regs(AnalogArea, 100, 12, new short[12]);
+        memory.WriteOneInt16Reg(_RegType.tAO, 120, 0);
         pair = new SerialPair(dir, "COM1");
         device = Programs.Start("ScanDevice", dir, pair.Device, "01:dio", "02:ai", "03:counter:2", "04:ao:2");
         foreach (string set in new[] { "di 01 129", "ai 02 1 -300", "counter 03 0 65537" })
@@ -78,7 +90,7 @@ public class ScanKernelTests : IDisposable
     }
 
     [Fact]
-    public void ScansInputsIntoSharedMemoryAndSendsAChangedDOOnce()
+    public void ScansInputsIntoSharedMemoryAndSendsChangedOutputsOnce()
     {
         Start();
         short count = 0;
@@ -90,7 +102,7 @@ public class ScanKernelTests : IDisposable
         short devices = 0;
         string[] ids = new string[7];
         kernel.GetInterfaceDeviceList(0, ref devices, ref ids);
-        Assert.Equal(new[] { "DIO", "AI", "Counter", "AO", "8055", "8017H", "8084W" }, ids);
+        Assert.Equal(new[] { "DIO", "AI", "Counter", "AO", "8055", "8017H", FrequencyModule }, ids);
 
         var di = new byte[8];
         var ai = new short[4];
@@ -100,8 +112,8 @@ public class ScanKernelTests : IDisposable
         Assert.True(Programs.WaitFor(() =>
         {
             memory.ReadBits(_RegType.tDI, 100, 8, di);
-            memory.ReadInt16Regs(_RegType.tAO, 100, 4, ai);
-            memory.ReadInt16Regs(_RegType.tAO, 110, 2, counter);
+            memory.ReadInt16Regs(AnalogArea, 100, 4, ai);
+            memory.ReadInt16Regs(AnalogArea, 110, 2, counter);
             memory.ReadInt16Regs(_RegType.tAI, 300, 1, slotAI);
             memory.ReadInt16Regs(_RegType.tAI, 310, 2, frequency);
             // counter 65537 and frequency 70000 span two registers, the high word second
@@ -109,12 +121,17 @@ public class ScanKernelTests : IDisposable
                 slotAI[0] == -1234 && frequency[1] == 1 && frequency[0] == 70000 - 65536;
         }));
 
+        // DO from DI memory 200 to module 01, AO 16384 (5 V on 0-10 V) from AO memory 120 to module 04
         memory.WriteBits(_RegType.tDI, 200, 8, new byte[] { 0, 1, 0, 0, 0, 0, 0, 1 });
+        memory.WriteOneInt16Reg(_RegType.tAO, 120, 16384);
+        var writes = new System.Collections.Generic.List<string>();
         string line;
-        do line = NextLine(5000); while (line != null && !line.StartsWith("write do"));
-        Assert.Equal("write do 01 130", line);
-        do line = NextLine(1000); while (line != null && !line.StartsWith("write do"));
-        Assert.Null(line);
+        while (writes.Count < 2 && (line = NextLine(5000)) != null)
+            if (line.StartsWith("write")) writes.Add(line);
+        while ((line = NextLine(1000)) != null)
+            if (line.StartsWith("write")) writes.Add(line);
+        writes.Sort();
+        Assert.Equal(new[] { "write ao 04 0 5", "write do 01 130" }, writes);
     }
 
     [Fact]
