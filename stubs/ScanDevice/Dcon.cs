@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Text;
 
 namespace ScanDevice
 {
@@ -27,11 +26,7 @@ namespace ScanDevice
                     return ">";
                 case '#':
                     if (body == "" && m.Kind == "ai")
-                    {
-                        var values = new StringBuilder(">");
-                        foreach (int v in m.AI) values.Append(((ushort)v).ToString("X4"));
-                        return values.ToString();
-                    }
+                        return ">" + AIHex(m);
                     if (body.Length == 1 && m.Kind == "counter")
                         return ">" + ((uint)m.Counter[Convert.ToInt32(body, 16)]).ToString("X8");
                     if (body.Length > 1 && m.Kind == "ao")
@@ -44,7 +39,7 @@ namespace ScanDevice
                     return null;
                 case '$':
                     if (body.Length == 2 && body[0] == '8' && m.Kind == "ao")
-                        return "!" + address + m.AO[Convert.ToInt32(body.Substring(1), 16)].ToString(m.Channels == 2 ? "+00.00;-00.00" : "+00.000;-00.000", CultureInfo.InvariantCulture);
+                        return "!" + address + AOText(m, Convert.ToInt32(body.Substring(1), 16));
                     if (body.Length == 2 && body[0] == '6' && m.Kind == "counter")
                     {
                         int channel = Convert.ToInt32(body.Substring(1), 16);

@@ -118,6 +118,20 @@ namespace ScanDevice
             return value.ToString("X" + ((channels + 7) / 8 * 2));
         }
 
+        /// <summary>The AI channels as 4 hex digits each.</summary>
+        static string AIHex(Module m)
+        {
+            var values = new StringBuilder();
+            foreach (int v in m.AI) values.Append(((ushort)v).ToString("X4"));
+            return values.ToString();
+        }
+
+        /// <summary>An AO channel's value as read back: 6 characters on a 2-channel module, else 7.</summary>
+        static string AOText(Module m, int channel)
+        {
+            return m.AO[channel].ToString(m.Channels == 2 ? "+00.00;-00.00" : "+00.000;-00.000", CultureInfo.InvariantCulture);
+        }
+
         /// <summary>The answer to a command of the scan engine's text protocol, null when there is none.</summary>
         static string Answer(string command, string address, Module m)
         {
@@ -127,18 +141,13 @@ namespace ScanDevice
                 if (body == "" && m.Kind == "dio")
                     return "!" + Hex(m.DO, 8) + Hex(m.DI, 8);
                 if (body == "" && m.Kind == "ai")
-                {
-                    var values = new StringBuilder("!");
-                    foreach (int v in m.AI) values.Append(((ushort)v).ToString("X4"));
-                    return values.ToString();
-                }
+                    return "!" + AIHex(m);
                 if (body.Length == 1 && m.Kind == "counter")
                     return "!" + ((uint)m.Counter[Convert.ToInt32(body, 16)]).ToString("X8");
             }
             else if (command[0] == '#' && body.Length == 2 && m.Kind == "ao")
             {
-                double value = m.AO[Convert.ToInt32(body.Substring(1), 16)];
-                return "!" + address + value.ToString(m.Channels == 2 ? "+00.00;-00.00" : "+00.000;-00.000", CultureInfo.InvariantCulture);
+                return "!" + address + AOText(m, Convert.ToInt32(body.Substring(1), 16));
             }
             else if (command[0] == ':')
             {
