@@ -14,8 +14,8 @@ namespace HMIExample
         static void Main(string[] args)
         {
             Console.WriteLine("PCID code: " + License.GetPCIDCode());
-            Console.WriteLine("SetLicenseCode(\"0123456789\") = " + License.SetLicenseCode("0123456789"));
             Console.WriteLine("SetLicenseCode(\"01234\") = " + License.SetLicenseCode("01234"));
+            Console.WriteLine("SetLicenseCode(\"0123456789\") = " + License.SetLicenseCode("0123456789"));
 
             PlotControl plot = new PlotControl();
             plot.XAxes.Add(new PlotXAxis());

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using Iocomp.Classes;
 using Tests;
 using Xunit;
@@ -22,6 +24,30 @@ public class HMITests
         Assert.Contains("SetLicenseCode(\"01234\") = 0", printed);
         Assert.Contains("SetScaleMax(100) with min 20: min 20, max 100, span 80", printed);
         Assert.Contains("points after Reset: 0", printed);
+    }
+
+    [Fact]
+    public void ALicenceCodeOfTheWrongLengthIsRefusedWithoutReachingTheLibrary()
+    {
+        // the example in a folder without the native library: only a call that reaches it fails
+        string dir = Programs.TempFolder();
+        foreach (string file in new[] { "HMIExample.exe", "HMI.dll", "Iocomp.dll" })
+            File.Copy(Path.Combine(Programs.Bin, file), Path.Combine(dir, file));
+        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "HMIExample.exe") + "\"")
+        {
+            WorkingDirectory = dir,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        using (var example = Process.Start(info))
+        {
+            string printed = example.StandardOutput.ReadToEnd() + example.StandardError.ReadToEnd();
+            example.WaitForExit();
+            Assert.Contains("SetLicenseCode(\"01234\") = 0", printed);
+            Assert.Contains("DllNotFoundException", printed);
+            Assert.DoesNotContain("SetLicenseCode(\"0123456789\")", printed);
+        }
     }
 
     [Fact]
