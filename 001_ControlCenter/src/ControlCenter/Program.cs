@@ -59,7 +59,6 @@ namespace ControlCenter
 				offsets.HoldingRegisterOffset = ToInt(project.GetDriver("HoldingRegisterOffset"));
 				offsets.InputStatusOffset = ToInt(project.GetDriver("InputStatusOffset"));
 				offsets.CoilStatusOffset = ToInt(project.GetDriver("CoilStatusOffset"));
-				offsets.StringOffset = 0;
 				driver.InputRegisterOffset = offsets.InputRegisterOffset;
 				driver.HoldingRegisterOffset = offsets.HoldingRegisterOffset;
 				driver.InputStatusOffset = offsets.InputStatusOffset;
