@@ -88,4 +88,23 @@ public class ControlCenterTests
             File.Delete(Path.Combine(Programs.Bin, "Custom", "Panel.ocx"));
         }
     }
+
+    [Fact]
+    public void WithWebItReceivesWebPagesIntoTheWebFolder()
+    {
+        string web = Path.Combine(Programs.Bin, "twincat", "plc", "Web");
+        var controlCenter = Programs.Start("ControlCenter", Programs.TempFolder(), "web");
+        try
+        {
+            Send(Tuple.Create("index.html", Encoding.ASCII.GetBytes("<html></html>")),
+                Tuple.Create("img\\logo.png", new byte[] { 137, 80 }));
+            Assert.Equal("<html></html>", File.ReadAllText(Path.Combine(web, "index.html")));
+            Assert.Equal(new byte[] { 137, 80 }, File.ReadAllBytes(Path.Combine(web, "img", "logo.png")));
+        }
+        finally
+        {
+            Programs.Stop(controlCenter);
+            Directory.Delete(Path.Combine(Programs.Bin, "twincat"), true);
+        }
+    }
 }

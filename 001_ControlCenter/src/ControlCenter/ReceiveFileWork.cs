@@ -324,7 +324,7 @@ namespace ControlCenter
 
 			DirectoryInfo dir = GetWWWRoot();
 			if (dir == null)
-				dir = new DirectoryInfo(App.Path + @"\twincat\plc\Web");
+				dir = new DirectoryInfo(App.Path + @"\twincat\plc\Web\");
 
 			if (!dir.Exists)
 				dir.Create();
