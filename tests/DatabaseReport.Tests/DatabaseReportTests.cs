@@ -88,25 +88,26 @@ public class DatabaseReportTests : IDisposable
     {
         Connect("report-pass");
         Query("tank", "rdBNone");
+        string csv = Path.Combine(Programs.TempFolder(), "tank.csv");
+        Dialogs.Click(form, "btnOutput_Click", csv);
+        Assert.Equal(new[] { ",level,temp", "2026/12/01 00:00:00,2,20", "2026/12/02 12:30:00,3,21.5", "2026/12/03 08:00:00,4.5,-2" },
+            File.ReadAllLines(csv));
 
+        // the day values are all above 0, and the Y range still starts at 0
+        Query("tank", "rdBDay");
         Dialogs.Click(form, "btnTrend_Click");
         var trend = Application.OpenForms.OfType<frmTrend>().Single();
         try
         {
             Assert.Equal(new[] { "level", "temp" }, trend.plotMain.Channels.Select(c => c.TitleText));
-            Assert.Equal(3, trend.plotMain.Channels[1].Points.Count);
-            Assert.Equal(-2, trend.plotMain.YAxes[0].ScaleRange.Min);
-            Assert.Equal(21.5, trend.plotMain.YAxes[0].ScaleRange.Max);
+            Assert.Equal(2, trend.plotMain.Channels[1].Points.Count);
+            Assert.Equal(0, trend.plotMain.YAxes[0].ScaleRange.Min);
+            Assert.Equal(21, trend.plotMain.YAxes[0].ScaleRange.Max);
         }
         finally
         {
             trend.Close();
         }
-
-        string csv = Path.Combine(Programs.TempFolder(), "tank.csv");
-        Dialogs.Click(form, "btnOutput_Click", csv);
-        Assert.Equal(new[] { ",level,temp", "2026/12/01 00:00:00,2,20", "2026/12/02 12:30:00,3,21.5", "2026/12/03 08:00:00,4.5,-2" },
-            File.ReadAllLines(csv));
     }
 
     [Fact]
