@@ -24,17 +24,19 @@ namespace pac8084WNet
             return freq;
         }
 
-        static void Advance()
+        /// <summary>Adds the pulses since the last call to the count; returns the frequency read.</summary>
+        static uint Advance()
         {
+            uint freq = Frequency();
             double now = clock.Elapsed.TotalSeconds;
-            count += Frequency() * (now - lastSeconds);
+            count += freq * (now - lastSeconds);
             lastSeconds = now;
+            return freq;
         }
 
         public static int ReadFreq(int slot, int chip, ref uint freq)
         {
-            Advance();
-            freq = Frequency();
+            freq = Advance();
             return 0;
         }
 
@@ -72,9 +74,9 @@ namespace pac8084WNet
         /// <summary>The count and the input level (high while the signal has a frequency).</summary>
         public static int ReadUpCnt(int slot, int channel, ref uint counter, ref ushort level)
         {
-            Advance();
+            uint freq = Advance();
             counter = (uint)count;
-            level = (ushort)(Frequency() > 0 ? 1 : 0);
+            level = (ushort)(freq > 0 ? 1 : 0);
             return 0;
         }
     }
