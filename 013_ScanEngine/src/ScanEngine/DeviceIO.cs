@@ -33,15 +33,15 @@ namespace ScanEngine
             string section = "Device_" + String.Format("({0})_({1})", interfaceIndex, deviceIndex);
 
             ID = ini.GetProfileString(section, "ID", "");
-            IOType = Convert.ToInt16(ini.GetProfileString(section, "IOType", "1"));
-            SlotLocate = Convert.ToInt16(ini.GetProfileString(section, "SlotLocate", "-1"));
-            NetAddress = Convert.ToInt16(ini.GetProfileString(section, "NetAddress", "0"));
-            DICh = Convert.ToInt16(ini.GetProfileString(section, "DICh", "0"));
-            DOCh = Convert.ToInt16(ini.GetProfileString(section, "DOCh", "0"));
-            AICh = Convert.ToInt16(ini.GetProfileString(section, "AICh", "0"));
-            AOCh = Convert.ToInt16(ini.GetProfileString(section, "AOCh", "0"));
-            CFCh = Convert.ToInt16(ini.GetProfileString(section, "CFCh", "0"));
-            CmdCnt = Convert.ToInt16(ini.GetProfileString(section, "CmdCnt", "0"));
+            IOType = Read(ini, section, "IOType", "1");
+            SlotLocate = Read(ini, section, "SlotLocate", "-1");
+            NetAddress = Read(ini, section, "NetAddress", "0");
+            DICh = Read(ini, section, "DICh", "0");
+            DOCh = Read(ini, section, "DOCh", "0");
+            AICh = Read(ini, section, "AICh", "0");
+            AOCh = Read(ini, section, "AOCh", "0");
+            CFCh = Read(ini, section, "CFCh", "0");
+            CmdCnt = Read(ini, section, "CmdCnt", "0");
             PreAOVal = new float[AOCh];
 
             for (short k = 0; k < CmdCnt; k++)
@@ -51,22 +51,28 @@ namespace ScanEngine
                 cmd.searchIndex = deviceIndex;
                 cmd.serviceIndex = k;
                 cmd.cmdStr = ini.GetProfileString(cmdSection, "cmdStr", "");
-                cmd.serviceType = Convert.ToInt16(ini.GetProfileString(cmdSection, "serviceType", "0"));
-                cmd.regType = Convert.ToInt16(ini.GetProfileString(cmdSection, "regType", "0"));
-                cmd.regOffset = Convert.ToInt16(ini.GetProfileString(cmdSection, "regOffset", "0"));
-                cmd.requestCount = Convert.ToInt16(ini.GetProfileString(cmdSection, "requestCount", "0"));
-                cmd.dataSize = Convert.ToInt16(ini.GetProfileString(cmdSection, "dataSize", "0"));
-                cmd.memoryType = Convert.ToInt16(ini.GetProfileString(cmdSection, "memoryType", "0"));
-                cmd.memoryOffset = Convert.ToInt16(ini.GetProfileString(cmdSection, "memoryOffset", "0"));
-                cmd.effectCount = Convert.ToInt16(ini.GetProfileString(cmdSection, "effectCount", "0"));
-                cmd.slotIndex = Convert.ToInt16(ini.GetProfileString(cmdSection, "slotIndex", "-1"));
-                cmd.readTypeCode = Convert.ToInt16(ini.GetProfileString(cmdSection, "readTypeCode", "0"));
-                cmd.writeTypeCode = Convert.ToInt16(ini.GetProfileString(cmdSection, "writeTypeCode", "0"));
-                cmd.timeOut = Convert.ToInt16(ini.GetProfileString(cmdSection, "timeOut", "200"));
+                cmd.serviceType = Read(ini, cmdSection, "serviceType", "0");
+                cmd.regType = Read(ini, cmdSection, "regType", "0");
+                cmd.regOffset = Read(ini, cmdSection, "regOffset", "0");
+                cmd.requestCount = Read(ini, cmdSection, "requestCount", "0");
+                cmd.dataSize = Read(ini, cmdSection, "dataSize", "0");
+                cmd.memoryType = Read(ini, cmdSection, "memoryType", "0");
+                cmd.memoryOffset = Read(ini, cmdSection, "memoryOffset", "0");
+                cmd.effectCount = Read(ini, cmdSection, "effectCount", "0");
+                cmd.slotIndex = Read(ini, cmdSection, "slotIndex", "-1");
+                cmd.readTypeCode = Read(ini, cmdSection, "readTypeCode", "0");
+                cmd.writeTypeCode = Read(ini, cmdSection, "writeTypeCode", "0");
+                cmd.timeOut = Read(ini, cmdSection, "timeOut", "200");
                 cmd.updateInterval = Convert.ToUInt32(ini.GetProfileString(cmdSection, "updateInterval", "0"));
-                cmd.useProtocol = Convert.ToInt16(ini.GetProfileString(cmdSection, "useProtocol", "0"));
+                cmd.useProtocol = Read(ini, cmdSection, "useProtocol", "0");
                 CmdList.Add(cmd);
             }
+        }
+
+        /// <summary>A short value of the config, its default written when the key is missing.</summary>
+        private static short Read(IniConfig ini, string section, string key, string defaultValue)
+        {
+            return Convert.ToInt16(ini.GetProfileString(section, key, defaultValue));
         }
     }
 }
