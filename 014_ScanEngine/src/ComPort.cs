@@ -862,9 +862,8 @@ namespace ScanEngine
                                 15);     //0 =>Normal,1=>Err,
                         }
 
-                        // Restarting the timer means a command that never answers is reported
-                        // again every timeOut milliseconds. CanSendCmd is not changed here.
                         scanTime = GetTickCount();
+                        CanSendCmd = true;
 
                     }
                 }

@@ -4,7 +4,7 @@
  * The real ones are device libraries that can't be had here. This one keeps the register areas in
  * real shared memory: one file, /dev/shm/EmbeddedSharedMemory, mapped by every process that loads the library.
  *
- * Layout of the file (see the README): a header (version, live process table, PCID), then for each
+ * Layout of the file (see the README): a table of the processes that have it loaded, then for each
  * register-type number 0..4 an area of AREA_POINTS one-byte bits followed by AREA_POINTS 16-bit
  * registers, then 128 STR slots of 256 bytes, then the tag table (512 addresses, 512 types).
  * An int32 or float at register n occupies the 16-bit registers n and n+1 (low word first).

@@ -69,13 +69,6 @@ public class ScanKernelTests : IDisposable
         Assert.True(kernel.sk_StartScan(0));
     }
 
-    void Stop()
-    {
-        kernel.sk_StopScan(0);
-        kernel.sk_ShutDown();
-        kernel = null;
-    }
-
     short ReadStatus(short deviceIndex, short serviceIndex)
     {
         short writeStatus = 0, readStatus = 0;
@@ -138,14 +131,19 @@ public class ScanKernelTests : IDisposable
     public void AnErrorReplyAndATimeoutSetTheCommandStatus()
     {
         Start();
+        device.StandardInput.WriteLine("silent 02 1");
+        Assert.True(Programs.WaitFor(() => ReadStatus(1, 0) == 15));
+        // the modules after the silent one are still scanned
+        device.StandardInput.WriteLine("counter 03 0 5");
+        var counter = new short[2];
+        Assert.True(Programs.WaitFor(() =>
+        {
+            memory.ReadInt16Regs(AnalogArea, 110, 2, counter);
+            return counter[0] == 5 && counter[1] == 0;
+        }));
+
+        device.StandardInput.WriteLine("silent 02 0");
         device.StandardInput.WriteLine("error 02 1");
         Assert.True(Programs.WaitFor(() => ReadStatus(1, 0) == 12));
-        Stop();
-
-        device.StandardInput.WriteLine("error 02 0");
-        Start();
-        Assert.Equal(0, ReadStatus(2, 0));
-        device.StandardInput.WriteLine("silent 03 1");
-        Assert.True(Programs.WaitFor(() => ReadStatus(2, 0) == 15));
     }
 }

@@ -24,6 +24,7 @@ namespace ControlCenter
 			Application.DoEvents();
 			List<IDriver> drivers = StartDrivers(projectFile);
 			loading.Close();
+			Application.DoEvents();
 
 			ReceiveFileWork receiveFileWork = new ReceiveFileWork();
 			while (true)

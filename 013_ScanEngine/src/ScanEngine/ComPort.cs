@@ -722,6 +722,7 @@ namespace ScanEngine
 							SMLog.SaveInterfaceDeviceCmdStatus(interfaceIndex, CurCmdInfo.searchIndex, ioarr.CmdCnt, CurCmdInfo.serviceIndex, 0, 15);
 						}
 					}
+					CanSendCmd = true;
 				}
 			}
 			
