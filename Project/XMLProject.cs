@@ -179,42 +179,39 @@ namespace Project
         private XmlElement Memory(string type)
         {
             XmlElement device = Device(true);
-            foreach (XmlElement memory in device.SelectNodes("Memory"))
-                if (memory.GetAttribute("Type") == type)
-                    return memory;
-            XmlElement created = document.CreateElement("Memory");
-            created.SetAttribute("Type", type);
-            created.SetAttribute("Number", "0");
-            return (XmlElement)device.AppendChild(created);
+            XmlElement memory = Child(device, "Memory", type, false, "Type");
+            if (memory == null)
+            {
+                memory = Child(device, "Memory", type, true, "Type");
+                memory.SetAttribute("Number", "0");
+            }
+            return memory;
         }
 
         private XmlElement Point(string type, int index)
         {
-            XmlElement memory = Memory(type);
-            foreach (XmlElement point in memory.SelectNodes("Point"))
-                if (point.GetAttribute("Index") == index.ToString())
-                    return point;
-            XmlElement created = document.CreateElement("Point");
-            created.SetAttribute("Index", index.ToString());
-            return (XmlElement)memory.AppendChild(created);
+            return Child(Memory(type), "Point", index.ToString(), true, "Index");
         }
 
-        /// <summary>The child element of that tag (and Name attribute, unless name is null); created when asked.</summary>
-        private XmlElement Child(XmlElement parent, string tag, string name, bool create)
+        /// <summary>
+        /// The child element of that tag whose attribute (Name unless given) has that value, any
+        /// one when the value is null; created when asked.
+        /// </summary>
+        private XmlElement Child(XmlElement parent, string tag, string name, bool create, string attribute = "Name")
         {
             if (parent == null)
                 return null;
             foreach (XmlNode node in parent.ChildNodes)
             {
                 XmlElement element = node as XmlElement;
-                if (element != null && element.Name == tag && (name == null || element.GetAttribute("Name") == name))
+                if (element != null && element.Name == tag && (name == null || element.GetAttribute(attribute) == name))
                     return element;
             }
             if (!create)
                 return null;
             XmlElement child = document.CreateElement(tag);
             if (name != null)
-                child.SetAttribute("Name", name);
+                child.SetAttribute(attribute, name);
             return (XmlElement)parent.AppendChild(child);
         }
 

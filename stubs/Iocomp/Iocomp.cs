@@ -48,14 +48,14 @@ namespace Iocomp.Instrumentation.Plotting
                 return;
             double xMin = XAxes[0].ScaleRange.Min, xSpan = XAxes[0].ScaleRange.Span;
             double yMin = YAxes[0].ScaleRange.Min, ySpan = YAxes[0].ScaleRange.Span;
+            if (xSpan <= 0 || ySpan <= 0)
+                return;
             double newest = double.MinValue;
             foreach (PlotChannelTrace channel in Channels)
                 foreach (KeyValuePair<double, double> point in channel.Points)
                     newest = Math.Max(newest, point.Key);
             if (newest > xMin + xSpan)
                 xMin = newest - xSpan;
-            if (xSpan <= 0 || ySpan <= 0)
-                return;
             foreach (PlotChannelTrace channel in Channels)
             {
                 if (channel.Points.Count < 2)

@@ -50,7 +50,9 @@ namespace Modbus.IO
             frame[0] = slave;
             Array.Copy(pdu, 0, frame, 1, pdu.Length);
             port.DiscardInBuffer();
-            byte[] answer = ascii ? AsciiExchange(frame) : RtuExchange(frame);
+            byte[] message = Encode(frame, ascii);
+            port.Write(message, 0, message.Length);
+            byte[] answer = ascii ? ReadAscii() : ReadRtu();
             if (answer[0] != slave)
                 throw new IOException("Answer from slave " + answer[0] + " to a request for slave " + slave);
             byte function = answer[1];
@@ -63,15 +65,41 @@ namespace Modbus.IO
             return result;
         }
 
-        private byte[] RtuExchange(byte[] frame)
+        /// <summary>The bytes on the line for a frame: with its CRC (RTU), or ':', hex with the LRC, CR LF (ASCII).</summary>
+        internal static byte[] Encode(byte[] frame, bool ascii)
         {
+            if (ascii)
+            {
+                byte[] withLrc = new byte[frame.Length + 1];
+                frame.CopyTo(withLrc, 0);
+                withLrc[frame.Length] = Lrc(frame, frame.Length);
+                return Encoding.ASCII.GetBytes(":" + BitConverter.ToString(withLrc).Replace("-", "") + "\r\n");
+            }
             ushort crc = Crc16(frame, frame.Length);
             byte[] message = new byte[frame.Length + 2];
-            Array.Copy(frame, message, frame.Length);
-            message[frame.Length] = (byte)(crc & 0xFF);
+            frame.CopyTo(message, 0);
+            message[frame.Length] = (byte)crc;
             message[frame.Length + 1] = (byte)(crc >> 8);
-            port.Write(message, 0, message.Length);
+            return message;
+        }
 
+        /// <summary>The frame of an ASCII line, without its LRC; null when the line is malformed or the LRC is wrong.</summary>
+        internal static byte[] DecodeAscii(string line)
+        {
+            string hex = line.Trim();
+            if (!hex.StartsWith(":") || hex.Length % 2 != 1 || hex.Length < 7)
+                return null;
+            byte[] bytes = new byte[(hex.Length - 1) / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = Convert.ToByte(hex.Substring(1 + 2 * i, 2), 16);
+            if (Lrc(bytes, bytes.Length - 1) != bytes[bytes.Length - 1])
+                return null;
+            Array.Resize(ref bytes, bytes.Length - 1);
+            return bytes;
+        }
+
+        private byte[] ReadRtu()
+        {
             var answer = new System.Collections.Generic.List<byte>(ReadExactly(2));
             if ((answer[1] & 0x80) != 0)
                 answer.AddRange(ReadExactly(1));
@@ -91,14 +119,8 @@ namespace Modbus.IO
             return result;
         }
 
-        private byte[] AsciiExchange(byte[] frame)
+        private byte[] ReadAscii()
         {
-            byte[] withLrc = new byte[frame.Length + 1];
-            Array.Copy(frame, withLrc, frame.Length);
-            withLrc[frame.Length] = Lrc(frame, frame.Length);
-            byte[] text = Encoding.ASCII.GetBytes(":" + BitConverter.ToString(withLrc).Replace("-", "") + "\r\n");
-            port.Write(text, 0, text.Length);
-
             StringBuilder line = new StringBuilder();
             while (line.Length == 0 || line[line.Length - 1] != '\n')
             {
@@ -107,17 +129,10 @@ namespace Modbus.IO
                     line.Clear();
                 line.Append(c);
             }
-            string hex = line.ToString().Trim();
-            if (!hex.StartsWith(":") || hex.Length % 2 != 1 || hex.Length < 7)
-                throw new IOException("Malformed ASCII answer");
-            byte[] answer = new byte[(hex.Length - 1) / 2];
-            for (int i = 0; i < answer.Length; i++)
-                answer[i] = Convert.ToByte(hex.Substring(1 + 2 * i, 2), 16);
-            if (Lrc(answer, answer.Length - 1) != answer[answer.Length - 1])
-                throw new IOException("LRC error in the answer");
-            byte[] result = new byte[answer.Length - 1];
-            Array.Copy(answer, result, result.Length);
-            return result;
+            byte[] answer = DecodeAscii(line.ToString());
+            if (answer == null)
+                throw new IOException("Malformed ASCII answer or LRC error");
+            return answer;
         }
 
         private byte[] ReadExactly(int count)

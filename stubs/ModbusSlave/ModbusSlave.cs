@@ -80,21 +80,7 @@ namespace ModbusSlave
                 Device device;
                 if (request == null || !devices.TryGetValue(request[0], out device))
                     continue;
-                byte[] answer = Answer(device, request);
-                if (ascii)
-                {
-                    byte[] withLrc = new byte[answer.Length + 1];
-                    answer.CopyTo(withLrc, 0);
-                    withLrc[answer.Length] = ModbusSerialTransport.Lrc(answer, answer.Length);
-                    answer = Encoding.ASCII.GetBytes(":" + BitConverter.ToString(withLrc).Replace("-", "") + "\r\n");
-                }
-                else
-                {
-                    ushort crc = ModbusSerialTransport.Crc16(answer, answer.Length);
-                    Array.Resize(ref answer, answer.Length + 2);
-                    answer[answer.Length - 2] = (byte)crc;
-                    answer[answer.Length - 1] = (byte)(crc >> 8);
-                }
+                byte[] answer = ModbusSerialTransport.Encode(Answer(device, request), ascii);
                 port.Write(answer, 0, answer.Length);
                 port.Flush();
             }
@@ -127,16 +113,8 @@ namespace ModbusSlave
                 if (c == ':') line.Clear();
                 line.Append((char)c);
             }
-            string hex = line.ToString().Trim();
-            if (hex.Length != 15 || hex[0] != ':')
-                return null;
-            byte[] frame = new byte[7];
-            for (int i = 0; i < 7; i++)
-                frame[i] = Convert.ToByte(hex.Substring(1 + 2 * i, 2), 16);
-            if (ModbusSerialTransport.Lrc(frame, 6) != frame[6])
-                return null;
-            Array.Resize(ref frame, 6);
-            return frame;
+            byte[] frame = ModbusSerialTransport.DecodeAscii(line.ToString());
+            return frame != null && frame.Length == 6 ? frame : null;
         }
 
         static byte[] Answer(Device device, byte[] request)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace ScanDevice
 {
@@ -20,20 +19,17 @@ namespace ScanDevice
                     if (m.Kind != "dio")
                         return null;
                     if (body == "")
-                        return ">" + Hex(m.DO, 8) + Hex(m.DI, 8);
-                    m.DO = Convert.ToUInt32(body, 16);
-                    Print("write do " + address + " " + m.DO);
+                        return ">" + DioHex(m);
+                    WriteDO(m, address, Convert.ToUInt32(body, 16));
                     return ">";
                 case '#':
                     if (body == "" && m.Kind == "ai")
                         return ">" + AIHex(m);
                     if (body.Length == 1 && m.Kind == "counter")
-                        return ">" + ((uint)m.Counter[Convert.ToInt32(body, 16)]).ToString("X8");
+                        return ">" + CounterHex(m, Convert.ToInt32(body, 16));
                     if (body.Length > 1 && m.Kind == "ao")
                     {
-                        int channel = body[0] - '0';
-                        m.AO[channel] = double.Parse(body.Substring(1), CultureInfo.InvariantCulture);
-                        Print("write ao " + address + " " + channel + " " + m.AO[channel].ToString(CultureInfo.InvariantCulture));
+                        WriteAO(m, address, body[0] - '0', body.Substring(1));
                         return ">";
                     }
                     return null;
@@ -42,13 +38,11 @@ namespace ScanDevice
                         return "!" + address + AOText(m, Convert.ToInt32(body.Substring(1), 16));
                     if (body.Length == 2 && body[0] == '6' && m.Kind == "counter")
                     {
-                        int channel = Convert.ToInt32(body.Substring(1), 16);
-                        m.Counter[channel] = 0;
-                        Print("reset counter " + address + " " + channel);
+                        ResetCounter(m, address, Convert.ToInt32(body.Substring(1), 16));
                         return "!" + address;
                     }
                     if ((body == "L0" || body == "L1") && m.Kind == "dio")
-                        return "!" + Hex(m.DO, 8) + Hex(m.DI, 8);
+                        return "!" + DioHex(m);
                     return body.StartsWith("C") ? "!" + address : null;
                 case '~':
                     return "!" + address;

@@ -113,9 +113,33 @@ namespace ScanDevice
             }
         }
 
-        static string Hex(uint value, int channels)
+        /// <summary>The DO then the DI of a dio module, 2 hex digits each.</summary>
+        static string DioHex(Module m)
         {
-            return value.ToString("X" + ((channels + 7) / 8 * 2));
+            return m.DO.ToString("X2") + m.DI.ToString("X2");
+        }
+
+        static string CounterHex(Module m, int channel)
+        {
+            return ((uint)m.Counter[channel]).ToString("X8");
+        }
+
+        static void WriteDO(Module m, string address, uint value)
+        {
+            m.DO = value;
+            Print("write do " + address + " " + m.DO);
+        }
+
+        static void WriteAO(Module m, string address, int channel, string value)
+        {
+            m.AO[channel] = double.Parse(value, CultureInfo.InvariantCulture);
+            Print("write ao " + address + " " + channel + " " + m.AO[channel].ToString(CultureInfo.InvariantCulture));
+        }
+
+        static void ResetCounter(Module m, string address, int channel)
+        {
+            m.Counter[channel] = 0;
+            Print("reset counter " + address + " " + channel);
         }
 
         /// <summary>The AI channels as 4 hex digits each.</summary>
@@ -139,11 +163,11 @@ namespace ScanDevice
             if (command[0] == '!')
             {
                 if (body == "" && m.Kind == "dio")
-                    return "!" + Hex(m.DO, 8) + Hex(m.DI, 8);
+                    return "!" + DioHex(m);
                 if (body == "" && m.Kind == "ai")
                     return "!" + AIHex(m);
                 if (body.Length == 1 && m.Kind == "counter")
-                    return "!" + ((uint)m.Counter[Convert.ToInt32(body, 16)]).ToString("X8");
+                    return "!" + CounterHex(m, Convert.ToInt32(body, 16));
             }
             else if (command[0] == '#' && body.Length == 2 && m.Kind == "ao")
             {
@@ -153,22 +177,17 @@ namespace ScanDevice
             {
                 if (body.StartsWith("CW") && m.Kind == "dio")
                 {
-                    m.DO = uint.Parse(body.Substring(4));
-                    Print("write do " + address + " " + m.DO);
+                    WriteDO(m, address, uint.Parse(body.Substring(4)));
                     return ">";
                 }
                 if (body.StartsWith("CW") && m.Kind == "ao")
                 {
-                    int channel = body[3] - '0';
-                    m.AO[channel] = double.Parse(body.Substring(4), CultureInfo.InvariantCulture);
-                    Print("write ao " + address + " " + channel + " " + m.AO[channel].ToString(CultureInfo.InvariantCulture));
+                    WriteAO(m, address, body[3] - '0', body.Substring(4));
                     return ">";
                 }
                 if (body.StartsWith("CCR") && m.Kind == "counter")
                 {
-                    int channel = int.Parse(body.Substring(3));
-                    m.Counter[channel] = 0;
-                    Print("reset counter " + address + " " + channel);
+                    ResetCounter(m, address, int.Parse(body.Substring(3)));
                     return ">";
                 }
                 if (body.StartsWith("CFR") || body.StartsWith("WDT") || body == "ADL")

@@ -55,15 +55,10 @@ namespace ControlCenter
 			foreach (IDriver driver in drivers)
 			{
 				project.DriverKey = driver.GetType().Namespace;
-				Driver offsets;
-				offsets.InputRegisterOffset = ToInt(project.GetDriver("InputRegisterOffset"));
-				offsets.HoldingRegisterOffset = ToInt(project.GetDriver("HoldingRegisterOffset"));
-				offsets.InputStatusOffset = ToInt(project.GetDriver("InputStatusOffset"));
-				offsets.CoilStatusOffset = ToInt(project.GetDriver("CoilStatusOffset"));
-				driver.InputRegisterOffset = offsets.InputRegisterOffset;
-				driver.HoldingRegisterOffset = offsets.HoldingRegisterOffset;
-				driver.InputStatusOffset = offsets.InputStatusOffset;
-				driver.CoilStatusOffset = offsets.CoilStatusOffset;
+				driver.InputRegisterOffset = ToInt(project.GetDriver("InputRegisterOffset"));
+				driver.HoldingRegisterOffset = ToInt(project.GetDriver("HoldingRegisterOffset"));
+				driver.InputStatusOffset = ToInt(project.GetDriver("InputStatusOffset"));
+				driver.CoilStatusOffset = ToInt(project.GetDriver("CoilStatusOffset"));
 				driver.Project = project;
 				driver.Start();
 			}
