@@ -18,8 +18,16 @@ public class ControlCenterTests
             "<Device Name=\"B\"><Value Name=\"Mode\">Ramp</Value></Device></Driver></Project>";
     }
 
-    /// <summary>Sends files as the PC does (count, then name length, name, length, bytes each) and returns the reply.</summary>
     static string Send(params Tuple<string, byte[]>[] files)
+    {
+        return Send(0, files);
+    }
+
+    /// <summary>
+    /// Sends files as the PC does (count, then name length, name, length, bytes each) and returns the reply;
+    /// with pauseAfter above 0 the sender stops for a second after that many bytes.
+    /// </summary>
+    static string Send(int pauseAfter, params Tuple<string, byte[]>[] files)
     {
         var data = new MemoryStream();
         var writer = new BinaryWriter(data);
@@ -35,7 +43,9 @@ public class ControlCenterTests
         Assert.True(Programs.WaitFor(() => { try { client = new TcpClient("127.0.0.1", 16001); return true; } catch (SocketException) { return false; } }));
         using (client)
         {
-            client.GetStream().Write(data.ToArray(), 0, (int)data.Length);
+            client.GetStream().Write(data.ToArray(), 0, pauseAfter);
+            System.Threading.Thread.Sleep(pauseAfter > 0 ? 1000 : 0);
+            client.GetStream().Write(data.ToArray(), pauseAfter, (int)data.Length - pauseAfter);
             return new StreamReader(client.GetStream(), Encoding.UTF8).ReadToEnd();
         }
     }
@@ -90,6 +100,38 @@ public class ControlCenterTests
     }
 
     [Fact]
+    public void ReceivesATransferThatPausesOrEndsAFileAtTheEndOfARead()
+    {
+        string dir = Programs.TempFolder();
+        string project = MathCurveProject(160, "1000");
+        File.WriteAllText(Path.Combine(dir, "Project.xml"), project);
+        var controlCenter = Programs.Start("ControlCenter", dir, Path.Combine(dir, "Project.xml"));
+        string received = Path.Combine(Programs.Bin, "ReceivedProject.xml");
+        string font = Path.Combine(Programs.Bin, "font.cht");
+        File.Delete(received);
+        try
+        {
+            // a pause in the project's contents, after its header
+            Send(4 + 4 + "ReceivedProject.xml".Length + 4 + 10, Tuple.Create("ReceivedProject.xml", Encoding.UTF8.GetBytes(project)));
+            Assert.Equal(project, File.ReadAllText(received));
+
+            // the receiver reads 32768 bytes at a time: Panel.ocx ends with the second read
+            int headers = 4 + 4 + "ReceivedProject.xml".Length + 4 + project.Length + 4 + "Panel.ocx".Length + 4;
+            Send(Tuple.Create("ReceivedProject.xml", Encoding.UTF8.GetBytes(project)),
+                Tuple.Create("Panel.ocx", new byte[65536 - headers]),
+                Tuple.Create("font.cht", new byte[] { 1, 2, 3 }));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(font));
+        }
+        finally
+        {
+            Programs.Stop(controlCenter);
+            File.Delete(received);
+            File.Delete(font);
+            File.Delete(Path.Combine(Programs.Bin, "Custom", "Panel.ocx"));
+        }
+    }
+
+    [Fact]
     public void WithWebItReceivesWebPagesIntoTheWebFolder()
     {
         string web = Path.Combine(Programs.Bin, "twincat", "plc", "Web");
@@ -97,9 +139,11 @@ public class ControlCenterTests
         try
         {
             Send(Tuple.Create("index.html", Encoding.ASCII.GetBytes("<html></html>")),
-                Tuple.Create("img\\logo.png", new byte[] { 137, 80 }));
+                Tuple.Create("img\\logo.png", new byte[] { 137, 80 }),
+                Tuple.Create("img\\icons\\home.png", new byte[] { 137, 81 }));
             Assert.Equal("<html></html>", File.ReadAllText(Path.Combine(web, "index.html")));
             Assert.Equal(new byte[] { 137, 80 }, File.ReadAllBytes(Path.Combine(web, "img", "logo.png")));
+            Assert.Equal(new byte[] { 137, 81 }, File.ReadAllBytes(Path.Combine(web, "img", "icons", "home.png")));
         }
         finally
         {

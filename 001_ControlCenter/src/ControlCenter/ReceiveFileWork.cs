@@ -56,6 +56,7 @@ namespace ControlCenter
 			List<int> listNumberOfBytesRead = new List<int>();
 
 			byte[] byteArrayMsg;
+			BinaryWriter binaryWriter = null;
 			try
 			{
 				sCurMsg = "準備好接收project資料。";
@@ -69,6 +70,7 @@ namespace ControlCenter
 				if (networkStream.CanRead)
 				{
 					int nNumberOfBytesRead = 0;
+					MemoryStream received = new MemoryStream();
 
 					//readbytes檔案讀寫等還是會拖緩info type來襲的腳步
 					do
@@ -77,8 +79,9 @@ namespace ControlCenter
 						nNumberOfBytesRead = networkStream.Read(bytes, 0, bytes.Length);
 						listByteArray.Add(bytes);
 						listNumberOfBytesRead.Add(nNumberOfBytesRead);
+						received.Write(bytes, 0, nNumberOfBytesRead);
 						System.Threading.Thread.Sleep(200);
-					} while (networkStream.DataAvailable);
+					} while (nNumberOfBytesRead > 0 && (networkStream.DataAvailable || !IsComplete(received)));
 				}
 
 				System.Threading.Thread.Sleep(1000 * 3);
@@ -99,7 +102,6 @@ namespace ControlCenter
 				int bytesWraped = 4;
 				int num = 0;
 
-				BinaryWriter binaryWriter = null;
 				string diskFile = "";
 				for (int i = 0; i < nIndex; i++)
 				{
@@ -169,6 +171,11 @@ namespace ControlCenter
 							num++;
 						}
 						binaryWriter.Write(listByteArray[num], 0, bytesWraped);
+						if (bytesWraped == listNumberOfBytesRead[num])
+						{//檔案剛好結束於這一圈的最後一個byte
+							bytesWraped = 0;
+							num++;
+						}
 					}
 					else if (listNumberOfBytesRead[num] == bytesWraped + fileLength)
 					{//兩個檔案剛好結束於同一個byte，在下一圈的讀取時
@@ -215,6 +222,11 @@ namespace ControlCenter
 					networkStream.Write(byteArrayMsg, 0, byteArrayMsg.Length);
 				}
 			}
+			finally
+			{
+				if (binaryWriter != null)
+					binaryWriter.Close();
+			}
 
 			bReceiveOK = true;
 			networkStream.Close();
@@ -241,6 +253,7 @@ namespace ControlCenter
 		#region StandByToReceiveWP
 		public void StandByToReceiveWP()
 		{
+			bNeedAlert = false;
 			bReceiveOK = false;
 			sCurMsg += "Standby to Receive WP Waiting for Client...\r\n";
 
@@ -272,6 +285,7 @@ namespace ControlCenter
 			if (networkStream.CanRead)
 			{
 				int nNumberOfBytesRead = 0;
+				MemoryStream received = new MemoryStream();
 
 				//readbytes檔案讀寫等還是會拖緩info type來襲的腳步
 				do
@@ -281,8 +295,9 @@ namespace ControlCenter
 					System.Threading.Thread.Sleep(200);
 					listByteArray.Add(bytes);
 					listNumberOfBytesRead.Add(nNumberOfBytesRead);
+					received.Write(bytes, 0, nNumberOfBytesRead);
 
-				} while (networkStream.DataAvailable);
+				} while (nNumberOfBytesRead > 0 && (networkStream.DataAvailable || !IsComplete(received)));
 
 				System.Threading.Thread.Sleep(1000 * 3);
 				if (networkStream.CanWrite)
@@ -291,7 +306,19 @@ namespace ControlCenter
 					networkStream.Write(byteArrayMsg, 0, byteArrayMsg.Length);
 				}
 
-				WriteWeb(listByteArray, listNumberOfBytesRead, networkStream);
+				try
+				{
+					WriteWeb(listByteArray, listNumberOfBytesRead, networkStream);
+				}
+				catch (Exception ex)
+				{
+					Console.WriteLine("Get File from PC exception:\r\n" + ex.Message);
+					if (networkStream.CanWrite)
+					{
+						byteArrayMsg = System.Text.Encoding.UTF8.GetBytes(DateTime.Now.ToLongTimeString() + ":發生錯誤！ 訊息：" + ex.Message);
+						networkStream.Write(byteArrayMsg, 0, byteArrayMsg.Length);
+					}
+				}
 			}
 
 			if (bNeedAlert == true)
@@ -345,8 +372,8 @@ namespace ControlCenter
 
 				if (fileName.IndexOf(@"\") > -1)
 				{
-					string folder = fileName.Substring(0, fileName.IndexOf(@"\"));
-					string path = fileName.Substring(fileName.IndexOf(@"\") + 1, fileName.Length - fileName.IndexOf(@"\") - 1);
+					string folder = fileName.Substring(0, fileName.LastIndexOf(@"\"));
+					string path = fileName.Substring(fileName.LastIndexOf(@"\") + 1, fileName.Length - fileName.LastIndexOf(@"\") - 1);
 
 					DirectoryInfo folderIdr = new DirectoryInfo(dir.ToString() + folder + @"\");
 					if (!folderIdr.Exists) folderIdr.Create();
@@ -382,6 +409,11 @@ namespace ControlCenter
 						timesWraped++;
 					}
 					binaryWriter.Write(listByteArray[timesWraped], 0, bytesWraped);
+					if (bytesWraped == listNumberOfBytesRead[timesWraped])
+					{//檔案剛好結束於這一圈的最後一個byte
+						bytesWraped = 0;
+						timesWraped++;
+					}
 				}
 				else if (listNumberOfBytesRead[timesWraped] == bytesWraped + fileLength)
 				{//兩個檔案剛好結束於同一個byte，在下一圈的讀取時
@@ -416,7 +448,7 @@ namespace ControlCenter
 			try
 			{
 				string subkey = "";
-				string path = App.Path + @"\twincat\plc\Web";
+				string path = App.Path + @"\twincat\plc\Web\";
 
 				RegistryKey rkParentRegistration = null;
 				DirectoryInfo dir = null;
@@ -530,6 +562,27 @@ namespace ControlCenter
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// True when the bytes hold the whole transfer: the file count, then for each file the
+		/// name length, the name, the length and the contents.
+		/// </summary>
+		private static bool IsComplete(MemoryStream received)
+		{
+			byte[] data = received.GetBuffer();
+			long end = received.Length;
+			if (end < 4)
+				return false;
+			long pos = 4;
+			int files = BitConverter.ToInt32(data, 0);
+			for (int i = 0; i < files * 2; i++)
+			{//name, then contents
+				if (end < pos + 4)
+					return false;
+				pos += 4 + BitConverter.ToInt32(data, (int)pos);
+			}
+			return end >= pos;
+		}
 
 		private static string GetPathInside(string prefix, string fileName)
 		{
