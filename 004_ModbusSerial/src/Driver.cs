@@ -239,7 +239,7 @@ namespace ModbusSerial
 
         #region protected data converter
         /// <summary>
-        /// An empty string counts as 0. Values outside the Int16 range, or non-numeric text, throw
+        /// An empty string counts as 0. Values outside the Int32 range, or non-numeric text, throw
         /// instead of being clamped.
         /// </summary>
         public int ConvertToInt(string key)
@@ -247,7 +247,7 @@ namespace ModbusSerial
             if (key == "")
                 key = "0";
 
-            return Convert.ToInt16(key);
+            return Convert.ToInt32(key);
         }
         #endregion
     }

@@ -32,10 +32,12 @@ namespace ModbusSerial
         /// </summary>
         public static Mutex mut = new Mutex();
 
+        // The shadows hold the last value read from the device for each point, at the point's
+        // shared-memory address, so every block compares against its own points.
         //DO、DI狀態暫存器
-        byte[] tmpCoilStatus = new byte[1024];
+        byte[] tmpCoilStatus = new byte[1048576];
         //AO暫存器
-        Int16[] tmpHoldingRegister = new Int16[1024];
+        Int16[] tmpHoldingRegister = new Int16[1048576];
 
         public int DriverInitial()
         {
@@ -44,8 +46,8 @@ namespace ModbusSerial
             {
                 // The shadow buffers are zeroed only after the port opens. This keeps a failed
                 // open from changing them.
-                Array.Clear(tmpCoilStatus, 0, 1024);
-                Array.Clear(tmpHoldingRegister, 0, 1024);
+                Array.Clear(tmpCoilStatus, 0, tmpCoilStatus.Length);
+                Array.Clear(tmpHoldingRegister, 0, tmpHoldingRegister.Length);
                 ReadOutputOnce();
 
                 return _NoError;
@@ -91,23 +93,20 @@ namespace ModbusSerial
                                 bool[] coilStatus = master.ReadCoils(id, (ushort)startAddress, (ushort)dataLength);
                                 for (int x = 0; x < dataLength; x++)
                                 {
-                                    // Fills the shadow from index 0 for every block, so only the
-                                    // last block read is left in it. Scan refreshes each block
-                                    // before comparing the next.
                                     if (coilStatus[x])
-                                        tmpCoilStatus[x] = 0x01;
+                                        tmpCoilStatus[memoryStartAddress + x] = 0x01;
                                     else
-                                        tmpCoilStatus[x] = 0x00;
+                                        tmpCoilStatus[memoryStartAddress + x] = 0x00;
                                 }
 
-                                RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, tmpCoilStatus);
+                                RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, boolArrToByteArr(coilStatus));
                                 break;
                             case RegType.HoldingRegister:
                                 ushort[] holdingRegisters = master.ReadHoldingRegisters(id, (ushort)startAddress, (ushort)dataLength);
                                 for (int x = 0; x < dataLength; x++)
-                                    tmpHoldingRegister[x] = (Int16)holdingRegisters[x];
+                                    tmpHoldingRegister[memoryStartAddress + x] = (Int16)holdingRegisters[x];
 
-                                RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, tmpHoldingRegister);
+                                RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, ushortArrToShortArr(holdingRegisters));
                                 break;
                         }
                     }
@@ -130,9 +129,8 @@ namespace ModbusSerial
             int memoryStartAddress = 0;
             RegType regType;
 
-            // These 256-entry buffers cap a block at 256 points for shared-memory reads into
-            // readCoil and readHolding. A longer block overruns them, throws, and lands in the
-            // catch path.
+            // readCoil and readHolding take the shared-memory reads; they grow to the length of a
+            // longer block.
             ushort[] readInputRegister = new ushort[256];           //AI暫存器
             bool[] readCoilStatus = new bool[256];                  //DO暫存器
             bool[] readInputStatus = new bool[256];                 //DI暫存器
@@ -162,6 +160,8 @@ namespace ModbusSerial
                             switch (regType)
                             {
                                 case RegType.CoilStatus:
+                                    if (readCoil.Length < dataLength)
+                                        readCoil = new byte[dataLength];
                                     RegOperator.ReadBits(_RegType.tDO, memoryStartAddress, dataLength, readCoil);
 
                                     for (int x = 0; x < dataLength; x++)
@@ -169,7 +169,7 @@ namespace ModbusSerial
                                         // Only points that differ from the last device read are
                                         // written, one coil at a time, so values already on the
                                         // device cause no bus traffic.
-                                        if(readCoil[x] != tmpCoilStatus[x])
+                                        if(readCoil[x] != tmpCoilStatus[memoryStartAddress + x])
                                         {
                                             int tmpStartAddress = startAddress + x;
                                             master.WriteSingleCoil(id, (ushort)tmpStartAddress, Convert.ToBoolean(readCoil[x]));
@@ -181,7 +181,7 @@ namespace ModbusSerial
                                     // when a write was refused.
                                     readCoilStatus = master.ReadCoils(id, (ushort)startAddress, (ushort)dataLength);
                                     RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
-                                    Array.Copy(boolArrToByteArr(readCoilStatus), tmpCoilStatus, dataLength);
+                                    Array.Copy(boolArrToByteArr(readCoilStatus), 0, tmpCoilStatus, memoryStartAddress, dataLength);
                                     readDOCount++;
 
                                     break;
@@ -196,11 +196,13 @@ namespace ModbusSerial
                                     readAICount++;
                                     break;
                                 case RegType.HoldingRegister:
+                                    if (readHolding.Length < dataLength)
+                                        readHolding = new Int16[dataLength];
                                     RegOperator.ReadInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, readHolding);
 
                                     for(int x = 0; x < dataLength; x++)
                                     {
-                                        if (readHolding[x] != tmpHoldingRegister[x])
+                                        if (readHolding[x] != tmpHoldingRegister[memoryStartAddress + x])
                                         {
                                             int tmpStartAddress = startAddress + x;
                                             master.WriteSingleRegister(id, (ushort)tmpStartAddress, (ushort)readHolding[x]);
@@ -209,7 +211,7 @@ namespace ModbusSerial
 
                                     readInputRegister = master.ReadHoldingRegisters(id, (ushort)startAddress, (ushort)dataLength);
                                     RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
-                                    Array.Copy(ushortArrToShortArr(readInputRegister), tmpHoldingRegister, dataLength);
+                                    Array.Copy(ushortArrToShortArr(readInputRegister), 0, tmpHoldingRegister, memoryStartAddress, dataLength);
                                     readAOCount++;
                                     break;
                             }
@@ -219,24 +221,26 @@ namespace ModbusSerial
                         {
                             regType = modbusCom.ListDevice[i].ListRegister[j].Type;
 
+                            // A failed block is cleared: zeros of its own length go to shared
+                            // memory, and its points' shadows are zeroed.
                             switch (regType)
                             {
                                 case RegType.CoilStatus:
-                                    Array.Clear(readCoil, 0, dataLength);
-                                    Array.Clear(tmpCoilStatus, 0, dataLength);
+                                    readCoilStatus = new bool[dataLength];
+                                    Array.Clear(tmpCoilStatus, memoryStartAddress, dataLength);
                                     RegOperator.WriteBits(_RegType.tDO, memoryStartAddress, dataLength, boolArrToByteArr(readCoilStatus));
                                     break;
                                 case RegType.InputStatus:
-                                    Array.Clear(readInputStatus, 0, dataLength);
+                                    readInputStatus = new bool[dataLength];
                                     RegOperator.WriteBits(_RegType.tDI, memoryStartAddress, dataLength, boolArrToByteArr(readInputStatus));
                                     break;
                                 case RegType.InputRegister:
-                                    Array.Clear(readInputRegister, 0, dataLength);
+                                    readInputRegister = new ushort[dataLength];
                                     RegOperator.WriteInt16Regs(_RegType.tAI, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     break;
                                 case RegType.HoldingRegister:
-                                    Array.Clear(readHolding, 0, dataLength);
-                                    Array.Clear(tmpHoldingRegister, 0, dataLength);
+                                    readInputRegister = new ushort[dataLength];
+                                    Array.Clear(tmpHoldingRegister, memoryStartAddress, dataLength);
                                     RegOperator.WriteInt16Regs(_RegType.tAO, memoryStartAddress, dataLength, ushortArrToShortArr(readInputRegister));
                                     break;
                             }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Modbus;
@@ -23,8 +24,10 @@ public class ModbusSerialTests
         value("ComPortNumber", 1); value("ComPort0", "COM1"); value("Mode0", mode); value("BaudRate0", 9600);
         value("DataBit0", 8); value("Parity0", "0(None)"); value("StopBit0", 1); value("TimeOut0", 200);
         value("DelayBetweenPoll0", 10); value("DeviceNum", 2);
-        // device 1 answers: DO, DI, AI, AO blocks; device 2 does not: one AI block after device 1's
-        string[][] devices = { new[] { "1", "DO", "2", "4", "DI", "0", "8", "AI", "10", "3", "AO", "5", "2" }, new[] { "2", "AI", "0", "2" } };
+        // device 1 answers: DO, DI, AI, AO blocks, a second DO and AO block, and refuses the blocks
+        // at 40000 (past its points); device 2 does not answer: one AI block after device 1's
+        string[][] devices = { new[] { "1", "DO", "2", "4", "DI", "0", "8", "AI", "10", "3", "AO", "5", "2", "DO", "20", "4", "AO", "30", "2",
+            "DO", "40000", "4", "DI", "40000", "16", "AO", "40000", "2" }, new[] { "2", "AI", "0", "2" } };
         foreach (string[] d in devices)
         {
             xml.Append("<Device Name=\"ID" + d[0] + "\">");
@@ -55,29 +58,32 @@ public class ModbusSerialTests
         string dir = Programs.TempFolder();
         File.WriteAllText(Path.Combine(dir, "Project.xml"), Project(mode));
         registers.WriteInt16Regs(_RegType.tAI, 300, 5, new short[] { 0, 0, 0, 9, 9 });
-        registers.WriteInt16Regs(_RegType.tAO, 300, 2, new short[2]);
-        registers.WriteBits(_RegType.tDO, 300, 4, new byte[4]);
+        registers.WriteInt16Regs(_RegType.tAO, 300, 6, new short[] { 0, 0, 0, 0, 7, 7 });
+        registers.WriteBits(_RegType.tDO, 300, 12, new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1 });
+        registers.WriteBits(_RegType.tDI, 308, 16, Enumerable.Repeat((byte)1, 16).ToArray());
         using (var pair = new SerialPair(dir, "COM1"))
         {
             var slave = Programs.Start("ModbusSlave", dir, pair.Device, mode, "1");
             var controlCenter = Programs.Start("ControlCenter", dir, Path.Combine(dir, "Project.xml"));
             try
             {
-                foreach (string set in new[] { "inputreg 1 11 1234", "input 1 7 1", "coil 1 3 1", "holding 1 6 -2" })
+                foreach (string set in new[] { "inputreg 1 11 1234", "input 1 7 1", "coil 1 3 1", "holding 1 6 -2", "coil 1 20 1", "holding 1 30 5" })
                     slave.StandardInput.WriteLine(set);
 
                 var ai = new short[5];
-                var di = new byte[8];
-                var ao = new short[2];
-                var dO = new byte[4];
+                var di = new byte[24];
+                var ao = new short[6];
+                var dO = new byte[12];
                 Assert.True(Programs.WaitFor(() =>
                 {
                     registers.ReadInt16Regs(_RegType.tAI, 300, 5, ai);
-                    registers.ReadBits(_RegType.tDI, 300, 8, di);
-                    registers.ReadInt16Regs(_RegType.tAO, 300, 2, ao);
-                    registers.ReadBits(_RegType.tDO, 300, 4, dO);
-                    // device 2 answers nothing: its block (registers 303, 304) is cleared
-                    return ai[1] == 1234 && di[7] == 1 && ao[1] == -2 && dO[1] == 1 && ai[3] == 0 && ai[4] == 0;
+                    registers.ReadBits(_RegType.tDI, 300, 24, di);
+                    registers.ReadInt16Regs(_RegType.tAO, 300, 6, ao);
+                    registers.ReadBits(_RegType.tDO, 300, 12, dO);
+                    // device 2 answers nothing: its block (registers 303, 304) is cleared, and so
+                    // are the refused blocks (DO 308-311, DI 308-323, AO 304-305)
+                    return ai[1] == 1234 && di[7] == 1 && ao[1] == -2 && dO[1] == 1 && ai[3] == 0 && ai[4] == 0 &&
+                        dO[4] == 1 && ao[2] == 5 && dO.Skip(8).All(b => b == 0) && di.Skip(8).All(b => b == 0) && ao[4] == 0 && ao[5] == 0;
                 }));
 
                 // set again while waiting: a poll that read the device just before a write puts
@@ -86,8 +92,12 @@ public class ModbusSerialTests
                 {
                     registers.WriteOneBit(_RegType.tDO, 302, 1);
                     registers.WriteOneInt16Reg(_RegType.tAO, 300, 4321);
+                    // the second blocks' points take the value the first blocks hold at that index
+                    registers.WriteOneBit(_RegType.tDO, 305, 1);
+                    registers.WriteOneInt16Reg(_RegType.tAO, 303, -2);
                     Thread.Sleep(100);
-                    return Ask(slave, "coil 1 4") == "1" && Ask(slave, "holding 1 5") == "4321";
+                    return Ask(slave, "coil 1 4") == "1" && Ask(slave, "holding 1 5") == "4321" &&
+                        Ask(slave, "coil 1 21") == "1" && Ask(slave, "holding 1 31") == "65534";
                 }));
             }
             finally
