@@ -228,7 +228,6 @@ namespace ModbusTcp
 			_project.DriverKey = _DriverKey;
 			_project.DeviceKey = _DeviceKey;
 			RecordSetDevice();
-			listRegProperty.Clear();
 		}
 
 		private void btCancel_Click(object sender, EventArgs e)
@@ -458,7 +457,6 @@ namespace ModbusTcp
 			// IListDriver.
 			_project.Save();
 			((ListDriver.IListDriver)base.MdiParent).RefreshDriver();
-			listRegProperty.Clear();
 		}
 
 		/// <summary>

@@ -111,9 +111,13 @@ public class DeviceFormTests
         Assert.Equal("AO", saved.GetDevice("RegisterType0"));
         Assert.Matches("<Memory Type=\"InputStatus\" Number=\"0\"\\s*(/>|>\\s*</Memory>)", File.ReadAllText(file));
 
+        // the form stays open with its range: a second save keeps it
+        Dialogs.Click(form, "btDeviceModify_Click");
+        Assert.Equal("1", Saved("IP127o0o0o2ID3").GetDevice("RegisterNumber"));
+
         // Remove changes the designer's project, which the designer saves
         Dialogs.Click(form, "btDeviceRemove_Click");
-        Assert.Equal(3, host.Refreshed);
+        Assert.Equal(4, host.Refreshed);
         Assert.Equal(0, project.DeviceNum);
         Assert.Equal("0", project.GetDriver("DeviceNum"));
     }
