@@ -1263,32 +1263,38 @@ namespace DatabaseReport
                 {
                     this.Cursor = Cursors.WaitCursor;
                     TextWriter tw = new StreamWriter(saveFileDialog1.FileName);
-                    //以下为写入列名
-                    tw.Write("");
-                    // The header starts with an empty cell above the timestamp column, then one
-                    // name per value column from index 2.
-                    for (int j = 0; j < dgvResult.Columns.Count - 2; j++)
+                    try
                     {
-                        tw.Write("," + dgvResult.Columns[j + 2].HeaderText);
-                    }
-                    tw.Write("\n");
- 
-                    //以下为写入列的数据
-                    for (int i = 0; i < dgvResult.Rows.Count; i++)
-                    {
-                        // The exported timestamp always carries the time of day, even for averaged
-                        // results.
-                        str = Convert.ToDateTime(dgvResult.Rows[i].Cells[1].Value).ToString("yyyy/MM/dd HH:mm:ss");
-
+                        //以下为写入列名
+                        tw.Write("");
+                        // The header starts with an empty cell above the timestamp column, then one
+                        // name per value column from index 2.
                         for (int j = 0; j < dgvResult.Columns.Count - 2; j++)
                         {
-                            // A null cell makes ToString throw here, because there is no catch
-                            // around the export.
-                            str = str + "," + dgvResult.Rows[i].Cells[j + 2].Value.ToString();
+                            tw.Write("," + dgvResult.Columns[j + 2].HeaderText);
                         }
-                        tw.WriteLine(str);
+                        tw.Write("\n");
+ 
+                        //以下为写入列的数据
+                        for (int i = 0; i < dgvResult.Rows.Count; i++)
+                        {
+                            // The exported timestamp always carries the time of day, even for averaged
+                            // results.
+                            str = Convert.ToDateTime(dgvResult.Rows[i].Cells[1].Value).ToString("yyyy/MM/dd HH:mm:ss");
+
+                            for (int j = 0; j < dgvResult.Columns.Count - 2; j++)
+                            {
+                                // A null cell makes ToString throw here, because there is no catch
+                                // around the export.
+                                str = str + "," + dgvResult.Rows[i].Cells[j + 2].Value.ToString();
+                            }
+                            tw.WriteLine(str);
+                        }
                     }
-                    tw.Close();
+                    finally
+                    {
+                        tw.Close();
+                    }
                     this.Cursor = Cursors.Default;
                 }
             }
