@@ -332,12 +332,11 @@ namespace SharedMemory
         private void aoFloatToHex(float rawData, float refBegin, float refEnd,
             Int16 targetBegin, Int16 targetEnd, out Int16 ResultData)
         {
-            // The float-to-Int16 cast truncates toward zero and does not clamp. Example for 0-20
-            // mA: 10 mA gives 32767 - 32767*0.5 = 16383.5, stored as 16383; 4-20 mA at 4 mA gives
-            // 0. rawData must stay within refBegin..refEnd. For example, 25 mA on 0-20 mA gives
-            // 40958.75, which does not fit an Int16.
-            ResultData = (Int16)(targetEnd -
-                ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin))));
+            // The float-to-Int16 cast truncates toward zero. Example for 0-20 mA: 10 mA gives
+            // 32767 - 32767*0.5 = 16383.5, stored as 16383; 4-20 mA at 4 mA gives 0. A value
+            // outside refBegin..refEnd is kept inside the target range: 25 mA on 0-20 mA gives 32767.
+            ResultData = (Int16)Math.Max(targetBegin, Math.Min(targetEnd, targetEnd -
+                ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin)))));
             return;
         }
 

@@ -322,8 +322,8 @@ namespace SharedMemory
         //AO判斷轉換 Float to Hex
         private void aoFloatToHex(float rawData, float refBegin, float refEnd, short targetBegin, short targetEnd, ref short ResultData)
         {
-            //t = tR - (tR - tL) * ((rR - r) / (rR - rL))
-            ResultData = (short)(targetEnd - (targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin)));
+            //t = tR - (tR - tL) * ((rR - r) / (rR - rL)), kept inside tL..tR
+            ResultData = (short)Math.Max(targetBegin, Math.Min(targetEnd, targetEnd - (targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin))));
         }
 
         //由裝置十六進位碼轉換為類比AO浮點數

@@ -1623,8 +1623,8 @@ namespace ScanEngine
             // refEnd. For 4~20 mA into 0..0x7FFF with 12 mA: 32767 - 32767 * (8/16) = 16383.5, and
             // the cast truncates it to 16383. For -10~10 V into -32768..32767, the span is
             // computed as the int 65535, so 0 V gives 32767 - 32767.5 = -0.5, which truncates to
-            // 0.
-            ResultData = (short)(targetEnd - ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin))));
+            // 0. Values outside the range are kept inside the target range.
+            ResultData = (short)Math.Max(targetBegin, Math.Min(targetEnd, targetEnd - ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin)))));
         }
 
         private byte[] HexToByte(string msg)

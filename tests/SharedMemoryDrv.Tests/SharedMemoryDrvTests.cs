@@ -49,6 +49,9 @@ public class SharedMemoryDrvTests
         Assert.Equal(short.MinValue, op.ToAOHex(51, -10f));
         Assert.Equal(0, op.ToAOHex(51, 0f));
         Assert.Equal(-10f, op.ToAOFloat(51, short.MinValue), 3);
+        // a value a little past either end of the range gives that end
+        Assert.Equal(short.MaxValue, op.ToAOHex(0, 20.5f));
+        Assert.Equal(short.MinValue, op.ToAOHex(51, -10.5f));
         // an unknown type code gives 0 both ways
         Assert.Equal(0, op.ToAOHex(7, 5f));
         Assert.Equal(0f, op.ToAOFloat(7, 1000));

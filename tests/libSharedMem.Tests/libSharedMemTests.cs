@@ -64,6 +64,9 @@ public class libSharedMemTests
         Assert.Equal(16383, op.ToAOHex(0x00, 10f));
         Assert.Equal(10f, op.ToAOFloat(0x32, short.MaxValue), 3);
         Assert.Equal(short.MinValue, op.ToAOHex(0x33, -10f));
+        // a value a little past either end of the range gives that end
+        Assert.Equal(short.MaxValue, op.ToAOHex(0x00, 20.5f));
+        Assert.Equal(short.MinValue, op.ToAOHex(0x33, -10.5f));
         Assert.Equal(-5f, op.ToAOFloat(0x35, short.MinValue), 3);
         Assert.Equal(0, op.ToAOHex(0x10, 5f));
         Assert.Equal(0f, op.ToAOFloat(0x10, 1000));

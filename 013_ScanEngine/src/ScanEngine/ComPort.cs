@@ -1262,8 +1262,8 @@ namespace ScanEngine
 		{
 			// Maps rawData linearly from refBegin..refEnd onto targetBegin..targetEnd, and the
 			// cast truncates toward zero. With 4~20mA and 12 mA: 32767 - 32767*(8/16) = 16383.5,
-			// which becomes 16383. Values outside the range overflow the short cast.
-			ResultData = (Int16)(targetEnd - ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin))));
+			// which becomes 16383. Values outside the range are kept inside the target range.
+			ResultData = (Int16)Math.Max(targetBegin, Math.Min(targetEnd, targetEnd - ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin)))));
 		}
 
 		private byte[] HexToByte(string msg)
