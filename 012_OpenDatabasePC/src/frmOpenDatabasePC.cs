@@ -65,6 +65,8 @@ namespace OpenDatabasePC
                     temp.Click += new System.EventHandler(SelectPage);
                     menuItemSelectPage.MenuItems.Add(temp);
                 }                
+                rdr.Close();
+                cmd0.Dispose();
             }
         }
 
@@ -85,7 +87,7 @@ namespace OpenDatabasePC
             // "Table" is the name Fill gives the first table it creates, and the grid applies a
             // style only when its mapping name matches the table name.
             ts1.MappingName = "Table";
-            cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName LIKE @PageTableName", conn);
+            cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName = @PageTableName", conn);
             cmd.Parameters.AddWithValue("@PageTableName", sTemp);
             rdr = cmd.ExecuteReader();
             int iDecimal;

@@ -303,6 +303,8 @@ namespace OpenDatabase
                     m.Click += new EventHandler(SelectPage);
                     menuItemSelectPage.MenuItems.Add(m);
                 }
+                rdrPages.Close();
+                cmdPages.Dispose();
             }
         }
 
@@ -325,7 +327,7 @@ namespace OpenDatabase
             // carry that name or the grid ignores it and shows default columns.
             ts1.MappingName = "Table";
             // Get table column property
-            cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName LIKE @pageTable", conn);
+            cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName = @pageTable", conn);
             cmd.Parameters.AddWithValue("@pageTable", sPageTable);
             rdr = cmd.ExecuteReader();
             int i;
