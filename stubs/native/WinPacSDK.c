@@ -16,6 +16,12 @@ void *uart_Open(const char *connection)
     return (void *)1;
 }
 
+int uart_Close(void *port)
+{
+    (void)port;
+    return 1;
+}
+
 void pac_ChangeSlot(uint8_t slot)
 {
     currentSlot = slot;

@@ -28,11 +28,37 @@ public class IniConfigTests
         string written = File.ReadAllText(file.Replace('\\', '/'));
         Assert.Contains("Baudrate = 115200", written);
         Assert.Contains("[New]", written);
-        Assert.Contains("; two ports", written);
+        // each memo stays with its own line, once, through a load and a save
+        Assert.Contains("[Common] ;general", written);
+        Assert.Contains("InterfaceCount = 2  ; two ports", written);
+        Assert.Contains("Port = 3  ; " + Environment.NewLine, written);
+        Assert.DoesNotContain("; ;", written);
 
         var again = new IniConfig(file);
         Assert.Equal("115200", again.GetProfileString("Interface_(0)", "Baudrate", "0"));
         Assert.Equal("2", again.GetProfileString("Common", "InterfaceCount", "0"));
+        again.WriteProfileString("New", "Key", "y", "noted");
+        written = File.ReadAllText(file.Replace('\\', '/'));
+        Assert.Contains("Key = y  ; noted", written);
+        Assert.DoesNotContain("; ;", written);
+    }
+
+    [Fact]
+    public void AMissingFileReadsTheDefaultFileBesideTheProgram()
+    {
+        string defaultFile = (IniConfig.GetCurrentDir() + "SeuicAPP.ini").Replace('\\', '/');
+        File.WriteAllText(defaultFile, "[Common]\nInterfaceCount=3\n");
+        try
+        {
+            var ini = new IniConfig(Path.Combine(Programs.TempFolder(), "Missing.ini").Replace('/', '\\'));
+            Assert.False(ini.isExist());
+            Assert.Equal("3", ini.GetProfileString("Common", "InterfaceCount", "1"));
+            Assert.Equal("[Common]\nInterfaceCount=3\n", File.ReadAllText(defaultFile));
+        }
+        finally
+        {
+            File.Delete(defaultFile);
+        }
     }
 
     [Fact]

@@ -161,6 +161,7 @@ namespace ScanEngine
 											WinPAC.pac_ReadDI(hCom, curIO.SlotLocate, curIO.DICh, ref diVal);
 										else
 											WinPAC.pac_ReadDIO(hCom, curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref diVal, ref ioVal);
+										WinPAC.uart_Close(hCom);
 
 										// One byte per input channel is filled from diVal by
 										// MISC.ToBinary before the coils are written.
@@ -213,14 +214,14 @@ namespace ScanEngine
 													// gLongData is 8 by 16, so SlotLocate must be below
 													// 8. The channel is one hex digit, giving 0-15.
 													this.gLongData[curIO.SlotLocate, sch] = cntVal;
-													shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-													shortValue[0] = (short)(chVal & 0xFFFF);
+													shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+													shortValue[0] = (short)(cntVal & 0xFFFF);
 													break;
 												case 1: //UpDown
 													pac8084W.ReadUpDown(curIO.SlotLocate, sch, ref cntVal, ref chVal);
 													this.gLongData[curIO.SlotLocate, sch] = cntVal;
-													shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-													shortValue[0] = (short)(chVal & 0xFFFF);
+													shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+													shortValue[0] = (short)(cntVal & 0xFFFF);
 													break;
 												case 2: //Freq
 													pac8084W.ReadFreq(curIO.SlotLocate, sch, ref pdCnt);
@@ -237,8 +238,8 @@ namespace ScanEngine
 												case 4: //ABPhase
 													pac8084W.ReadABPhase(curIO.SlotLocate, sch, ref cntVal, ref chVal);
 													this.gLongData[curIO.SlotLocate, sch] = cntVal;
-													shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-													shortValue[0] = (short)(chVal & 0xFFFF);
+													shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+													shortValue[0] = (short)(cntVal & 0xFFFF);
 													break;
 											}
 
@@ -287,6 +288,7 @@ namespace ScanEngine
 												WinPAC.pac_ReadDI(hCom, io.SlotLocate, io.DICh, ref diVal);
 											else
 												WinPAC.pac_ReadDIO(hCom, io.SlotLocate, io.DICh, io.DOCh, ref diVal, ref ioVal);
+											WinPAC.uart_Close(hCom);
 
 											byte[] bits = new byte[io.DICh];
 											MISC.ToBinary(io.DICh, diVal, ref bits);
@@ -329,14 +331,14 @@ namespace ScanEngine
 													case 0: // PluseDir
 														pac8084W.ReadPulseDir(io.SlotLocate, sch, ref cntVal, ref chVal);
 														this.gLongData[io.SlotLocate, sch] = cntVal;
-														shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-														shortValue[0] = (short)(chVal & 0xFFFF);
+														shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+														shortValue[0] = (short)(cntVal & 0xFFFF);
 														break;
 													case 1: //UpDown
 														pac8084W.ReadUpDown(io.SlotLocate, sch, ref cntVal, ref chVal);
 														this.gLongData[io.SlotLocate, sch] = cntVal;
-														shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-														shortValue[0] = (short)(chVal & 0xFFFF);
+														shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+														shortValue[0] = (short)(cntVal & 0xFFFF);
 														break;
 													case 2: //Freq
 														pac8084W.ReadFreq(io.SlotLocate, sch, ref pdCnt);
@@ -353,8 +355,8 @@ namespace ScanEngine
 													case 4: //ABPhase
 														pac8084W.ReadABPhase(io.SlotLocate, sch, ref cntVal, ref chVal);
 														this.gLongData[io.SlotLocate, sch] = cntVal;
-														shortValue[1] = (short)((chVal >> 16) & 0xFFFF);
-														shortValue[0] = (short)(chVal & 0xFFFF);
+														shortValue[1] = (short)((cntVal >> 16) & 0xFFFF);
+														shortValue[0] = (short)(cntVal & 0xFFFF);
 														break;
 												}
 
@@ -483,6 +485,7 @@ namespace ScanEngine
 									else
 									{
 										Print("CmdStr Not Found" + CurCmdInfo.cmdStr + "Not Found");
+										this.cmdListIndex++;
 									}
 								}
 								else
@@ -620,7 +623,7 @@ namespace ScanEngine
 										}
 										else
 										{
-											this.recString = AscArr2Str(recBuf).TrimEnd(new char[] { '\0' });
+											this.recString = AscArr2Str(recBuf).Substring(0, recLen);
 											cInfo.recLen = recLen;
 											cInfo.recStr = this.recString;
 											recLen = 0;
@@ -1047,7 +1050,7 @@ namespace ScanEngine
 								{
 									if (cInfo.recStr.Substring(0, 1) == "!")
 									{
-										hexData[0] = System.Convert.ToInt16(cInfo.recStr.Substring(3, 5));
+										hexData[0] = (short)System.Convert.ToUInt16(cInfo.recStr.Substring(3, 5));
 										hexData[1] = 0;
 										memOperator.WriteInt16Regs((_RegType)cInfo.regType, cInfo.regOffset, cInfo.dataSize / 2, hexData);
 										SMLog.SaveInterfaceDeviceCmdStatus(interfaceIndex, cInfo.searchIndex, io.CmdCnt, cInfo.serviceIndex, 0, 0);
@@ -1070,7 +1073,7 @@ namespace ScanEngine
 								{
 									if (cInfo.recStr.Substring(0, 1) == "!")
 									{
-										hexData[0] = System.Convert.ToInt16(cInfo.recStr.Substring(3, 5));
+										hexData[0] = (short)System.Convert.ToUInt16(cInfo.recStr.Substring(3, 5));
 										hexData[1] = 0;
 										memOperator.WriteInt16Regs((_RegType)cInfo.regType, cInfo.regOffset, cInfo.dataSize / 2, hexData);
 										SMLog.SaveInterfaceDeviceCmdStatus(interfaceIndex, cInfo.searchIndex, io.CmdCnt, cInfo.serviceIndex, 0, 0);
@@ -1193,7 +1196,7 @@ namespace ScanEngine
 						else if (cInfo.serviceType == 10)
 						{
 							short[] hexDataWDT = new short[2];
-							if (revData.Substring(0, 4) == "#" + cmdStr && revData.Length == 4)
+							if (revData.Substring(0, 3) == "#" + cmdStr && revData.Length == 4)
 							{
 								if (cInfo.recStr.Substring(0, 1) == "!")
 								{
@@ -1308,7 +1311,8 @@ namespace ScanEngine
 			System.Text.Encoding unicode = System.Text.Encoding.Unicode;
 			System.Text.Encoding ascii = System.Text.Encoding.ASCII;
 			// The receive buffer holds ASCII bytes, so they are widened to UTF-16 before decoding.
-			// Unused bytes after the reply are NUL, and the caller strips them with TrimEnd.
+			// Bytes after the reply's terminator may be left from an earlier, longer reply, so the
+			// caller keeps only the reply's recLen characters.
 			byte[] unicodeBytes = System.Text.Encoding.Convert(ascii, unicode, b);
 			return unicode.GetString(unicodeBytes, 0, b.Length);
 		}

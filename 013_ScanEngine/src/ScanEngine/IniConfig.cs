@@ -255,6 +255,7 @@ namespace ScanEngine
                     // Only non-blank lines are counted, so the line number in error messages skips
                     // blank lines.
                     iLineNumber++;//ini行数加1 
+                    strMemo = null;
                     //解析一行命令
                     // 组的开始符
                     if (strLine.Substring(0, 1) == "[")
@@ -262,12 +263,10 @@ namespace ScanEngine
                         int iMemoBegin = strLine.IndexOf(";");
 
                         //如果;在字符串的最后，则不取memo
+                        // The memo is the text after the ';', which WriteFile puts back after "; ".
                         if ((iMemoBegin < strLine.Length - 1) && (iMemoBegin != -1))
                         {
-                            iniSectionInfo section;
-                            // The memo is set on a local copy that is then discarded, so section
-                            // memos are never stored and are written back empty.
-                            section.m_strMemo = strLine.Substring(iMemoBegin, strLine.Length - iMemoBegin).Trim();
+                            strMemo = strLine.Substring(iMemoBegin + 1, strLine.Length - iMemoBegin - 1).Trim();
                         }
 
                         // []如果需要添加一个组，第一步添加一个组，归纳一下后续的键
@@ -294,6 +293,7 @@ namespace ScanEngine
                         // From here on, key lines belong to the most recently added section.
                         bAddSection = true;
                         iniSection.m_Keys = new ArrayList();
+                        iniSection.m_strMemo = strMemo;
                         m_iniFile.Add(iniSection);
                     }
                     else
@@ -305,9 +305,7 @@ namespace ScanEngine
                         //如果;在字符串的最后，则不取memo
                         if ((iMemoBegin < strLine.Length - 1) && (iMemoBegin != -1))
                         {
-                            // strMemo is declared outside the loop and is never reset, so a key
-                            // line without its own memo inherits the last memo read in the file.
-                            strMemo = strLine.Substring(iMemoBegin, strLine.Length - iMemoBegin).Trim();
+                            strMemo = strLine.Substring(iMemoBegin + 1, strLine.Length - iMemoBegin - 1).Trim();
                         }
 
                         //将正常的ini记录数据存储起来：取line里面没有分号的数据
@@ -385,6 +383,11 @@ namespace ScanEngine
                 // Points m_strFile at the default file, so the default is written there and not to
                 // the path given to the constructor.
                 CreateDefaultINI();
+                // A default file that exists is read like the given one.
+                if (m_bExist)
+                {
+                    return GetProfileString(strSection, strKey, defaultStr);
+                }
                 if (defaultStr == null)
                 {
                     // A null default is replaced with a marker string that is both stored and
@@ -552,10 +555,7 @@ namespace ScanEngine
                                 iniKeyInfo newIniKe = new iniKeyInfo();
                                 newIniKe.m_strKey = strKey;
                                 newIniKe.m_strValue = strValue;
-                                // A semicolon is added in front of the memo here, and WriteFile
-                                // adds "; " again, so memos written through this method have a
-                                // doubled marker.
-                                newIniKe.m_strMemo = ";" + strMemo;
+                                newIniKe.m_strMemo = strMemo;
 
                                 iniSe.m_Keys.Add(newIniKe);
 
@@ -569,7 +569,7 @@ namespace ScanEngine
                         iniKeyInfo newIniKe2 = new iniKeyInfo();
                         newIniKe2.m_strKey = strKey;
                         newIniKe2.m_strValue = strValue;
-                        newIniKe2.m_strMemo = ";" + strMemo;
+                        newIniKe2.m_strMemo = strMemo;
 
                         iniSe.m_Keys.Add(newIniKe2);
 
@@ -586,7 +586,7 @@ namespace ScanEngine
                 iniKeyInfo strNewIniKe = new iniKeyInfo();
                 strNewIniKe.m_strKey = strKey;
                 strNewIniKe.m_strValue = strValue;
-                strNewIniKe.m_strMemo = ";" + strMemo;
+                strNewIniKe.m_strMemo = strMemo;
                 newIniSe.m_Keys.Add(strNewIniKe);
 
                 m_iniFile.Add(newIniSe);
@@ -632,7 +632,7 @@ namespace ScanEngine
                         }
                         else
                         {
-                            // For example key A, value 1 and memo ";x" give "A = 1  ; ;x".
+                            // For example key A, value 1 and memo "x" give "A = 1  ; x".
                             strValue = string.Format("{0} = {1}  ; {2}",
                                                    iniKe.m_strKey,
                                                    iniKe.m_strValue,

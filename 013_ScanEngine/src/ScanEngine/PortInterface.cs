@@ -53,7 +53,7 @@ namespace ScanEngine
             // loop, so an exception while parsing leaves it open.
             txt.Open(Lib.needWrite);
             String[] strParityDesc = { "无", "奇", "偶" };
-            String[] strStopbitDesc = { "", "1", null };
+            String[] strStopbitDesc = { "", "1", "2" };
             txt.WriteLine(" Interface Index = " + index.ToString());
             interfaceIndex = index;
 
@@ -96,7 +96,7 @@ namespace ScanEngine
                 txt.WriteLine("串口号:" + usePort.ToString());
                 // useParity indexes strParityDesc and useStopbit indexes strStopbitDesc directly,
                 // so Parity must be 0..2 and Stopbit 0..2 or this line throws
-                // IndexOutOfRangeException; Stopbit 2 maps to null and logs as an empty string.
+                // IndexOutOfRangeException.
                 txt.WriteLine("波特率:" + useBaudrate.ToString() + " " +
                                 "数据位:" + useDatabit.ToString() + " " +
                                 "奇偶校验:" + strParityDesc[useParity] + " " +

@@ -329,7 +329,7 @@ namespace ScanEngine
             if (interfaceIndex > 0)
             {
                 //get Preceding Num
-                for (i = 0; i < (interfaceIndex - 1); i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     deviceSec += GetInterfaceDeviceCount(i);
                 }
@@ -360,7 +360,7 @@ namespace ScanEngine
             if (interfaceIndex > 0)
             {
                 //get Preceding Num
-                for (i = 0; i < (interfaceIndex - 1); i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     deviceSec += GetInterfaceDeviceCount(i);
                 }
@@ -384,7 +384,7 @@ namespace ScanEngine
             if (interfaceIndex > 0)
             {
                 //get Preceding Num
-                for (i = 0; i < (interfaceIndex - 1); i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     deviceSec += GetInterfaceDeviceCount(i);
                 }
@@ -420,7 +420,7 @@ namespace ScanEngine
             if (interfaceIndex > 0)
             {
                 //get Preceding Num
-                for (i = 0; i < (interfaceIndex - 1); i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     deviceSec += GetInterfaceDeviceCount(i);
                 }
@@ -465,14 +465,14 @@ namespace ScanEngine
 
             if (interfaceIndex > 0)
             {
-                // Only interfaces 0 to interfaceIndex - 2 are summed here, the same range the
-                // other device lookups use, so every method resolves to the same device slot.
-                for (Int16 k = 0; k < (interfaceIndex - 1); k++)
+                // The interfaces before this one are summed here, as in the other device lookups,
+                // so every method resolves to the same device slot.
+                for (Int16 k = 0; k < interfaceIndex; k++)
                 {
                     deviceSec += GetInterfaceDeviceCount(k);
                     // The running total feeds startReg, so the command registers of this interface
                     // begin after those already counted for earlier interfaces.
-                    ifceSvcStatCntSum += GetInterfaceTotalServiceCnt(interfaceIndex);
+                    ifceSvcStatCntSum += GetInterfaceTotalServiceCnt(k);
                 }
             }
 
@@ -555,7 +555,7 @@ namespace ScanEngine
             if (interfaceIndex > 0)
             {
                 //get Preceding Num
-                for (i = 0; i < (interfaceIndex - 1); i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     deviceSec += GetInterfaceDeviceCount(i);
                 }
@@ -574,11 +574,9 @@ namespace ScanEngine
             Int16 readStatus;
             Int16 writeStatus;
 
-            // The preceding device sum is only built when cmdStatus is positive. Otherwise the
-            // device is found as if it sat on the first interface.
-            if ((cmdStatus > 0) && interfaceIndex > 0)
+            if (interfaceIndex > 0)
             {
-                for (i = 0; i < interfaceIndex - 1; i++)
+                for (i = 0; i < interfaceIndex; i++)
                 {
                     preDeviceSvcStatCntSum += GetInterfaceDeviceCount(i);
                 }
@@ -600,12 +598,6 @@ namespace ScanEngine
             Int16 errorServiceCnt = 0; //error serivce count
             for (i = 0; i < serviceCnt; i++)
             {
-                // A command counts as an error when either status byte is nonzero. The entry at
-                // cmdIndex is tested on its value from before this update.
-                if (serviceInfo[i] != 0)
-                {
-                    errorServiceCnt++;
-                }
                 if (i == cmdIndex)
                 {
                     // Type 0 replaces the low byte, the read status, and keeps the write byte. Any
@@ -623,6 +615,12 @@ namespace ScanEngine
                     // Only the changed command register is written back, so the other command
                     // registers keep their values.
                     sm.WriteOneInt16Reg((_RegType)ServiceReg, (startReg + (Int16)cmdIndex), serviceInfo[i]);
+                }
+                // A command counts as an error when either status byte is nonzero; the entry at
+                // cmdIndex is tested on its updated value.
+                if (serviceInfo[i] != 0)
+                {
+                    errorServiceCnt++;
                 }
             }
             // The error service count of the device is refreshed from the same read, on every
@@ -654,7 +652,7 @@ namespace ScanEngine
             Int16[] info = new Int16[7];
             if (interfaceIndex > 0)
             {
-                for (i = 0; i < interfaceIndex - 1; i++)
+                for (i = 0; i < interfaceIndex; i++)
                     deviceSec += GetInterfaceDeviceCount(i);
             }
             sm.ReadInt16Regs((_RegType)SystemReg, DeviceSec + (deviceSec + deviceIndex) * 7, 7, info);

@@ -164,8 +164,8 @@ namespace ScanEngine
                             // Add some information to the file.
                             strWrite.WriteLine(newline);
                         }
+                        return true;
                     }
-                    return true;
                 }
             }
             catch (Exception e)

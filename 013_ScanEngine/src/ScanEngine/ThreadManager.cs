@@ -178,12 +178,12 @@ namespace ScanEngine
                                         {
                                         IntPtr comhook = WinPAC.uart_Open("");
                                         WinPAC.pac_WriteDO(comhook, dev.SlotLocate, dev.DOCh, outData);
+                                        WinPAC.uart_Close(comhook);
                                         }//if (dev.IOType == 0)
                                         else //zigBee協定 (for i8246M)
                                         {
                                             // The byte count for len channels decides the CW width
-                                            // and mask. An unmatched count leaves forwardCmd as it
-                                            // was, and ForceCmd still runs with it.
+                                            // and mask; three bytes take the full width.
                                             short digiCh = MISC.getByte(len);
                                             switch (digiCh)
                                             {
@@ -202,6 +202,7 @@ namespace ScanEngine
                                                 case 2:
                                                     cmd.forwardCmd = ":" + fNetAddr + "CW03" + String.Format("{0:00000000}", (((UInt32)outData) & 0x0000FFFF));
                                                     break;
+                                                case 3:
                                                 case 4:
                                                     cmd.forwardCmd = ":" + fNetAddr + "CWFF" + String.Format("{0:0000000000}", (((UInt32)outData) & 0xFFFFFFFF));
                                                     break;
@@ -382,9 +383,9 @@ namespace ScanEngine
             float resultData = 0;
               switch (typeCode)
               {
-                  // Types 0 and 48 map 0..32767 onto 0..20, not -10..10. Raw 16384 gives about
-                  // 10.0.
-                  case 0:                   /* +/-10V         */
+                  // Types 0 and 48 (0~20mA, as in ToAOHex) map 0..32767 onto 0..20. Raw 16384
+                  // gives about 10.0.
+                  case 0:                   /* 0~20mA         */
                       aoHexToFloat(rawData, 0, 32767, 0, 20, ref resultData);
                       break;
                   // Maps 0..32767 onto 4..20. Raw 16384 gives about 12.0.
@@ -394,7 +395,7 @@ namespace ScanEngine
                   case 2:                   /* 0~10V  		 */
                       aoHexToFloat(rawData, 0, 32767, 0, 10, ref resultData);
                       break;
-                  case 48:                  /* +/-10V  		 */
+                  case 48:                  /* 0~20mA  		 */
                       aoHexToFloat(rawData, 0, 32767, 0, 20, ref resultData);
                       break;
                   case 49:                  /* 4~20mA  	 */

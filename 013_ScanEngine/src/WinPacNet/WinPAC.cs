@@ -135,11 +135,10 @@ namespace WinPacNet
         public static extern bool pac_RegSetDWORD(string KeyName, UInt32 assignVal);
         
         /// <summary>
-        /// string is marshalled in only, so text written by native code into lpData does not come
-        /// back to the caller.
+        /// The native code writes the text into lpData, at most dwLength characters.
         /// </summary>
         [DllImport("WinPacSDK.dll")]
-        public static extern bool pac_RegGetString(string KeyName, string lpData, UInt32 dwLength);
+        public static extern bool pac_RegGetString(string KeyName, StringBuilder lpData, UInt32 dwLength);
 
         [DllImport("WinPacSDK.dll")]
         public static extern UInt32 pac_RegGetDWORD(string KeyName);
@@ -163,10 +162,10 @@ namespace WinPacNet
         public static extern UInt32 pac_RegCountValue(string KeyName);
 
         [DllImport("WinPacSDK.dll")]
-        public static extern bool pac_RegGetKeyByIndex(string KeyName, UInt32 dwIndex, string lpName);
+        public static extern bool pac_RegGetKeyByIndex(string KeyName, UInt32 dwIndex, StringBuilder lpName);
 
         [DllImport("WinPacSDK.dll")]
-        public static extern bool pac_RegGetValueByIndex(string KeyName, UInt32 dwIndex, string lpName);
+        public static extern bool pac_RegGetValueByIndex(string KeyName, UInt32 dwIndex, StringBuilder lpName);
 
         [DllImport("WinPacSDK.dll")]
         public static extern UInt32 pac_RegGetKeyInfo(string KeyName);
@@ -241,7 +240,7 @@ namespace WinPacNet
         [DllImport("WinPacSDK.dll")]
         public static extern void pac_ClearLastError(UInt32 errno);
         [DllImport("WinPacSDK.dll")]
-        public static extern void pac_GetErrorMessage(UInt32 dwMessageID, string lpBuffer);
+        public static extern void pac_GetErrorMessage(UInt32 dwMessageID, StringBuilder lpBuffer);
         #endregion
 
         #region IO Function: Digital I/O(DO and DI)
