@@ -197,6 +197,7 @@ namespace ScanEngine
                                     {
                                         bool result = WinPacNet.WinPAC.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
                                     }
+                                    WinPacNet.WinPAC.uart_Close(uartCtx);
                                     curIO.PreDIVal = pIData;
                                     switch (curIO.AOCh)
                                     {
@@ -345,6 +346,7 @@ namespace ScanEngine
                                         {
                                             bool result = WinPacNet.WinPAC.pac_ReadDIO(uartCtx, (byte)curIO.SlotLocate, curIO.DICh, curIO.DOCh, ref pIData, ref pIOData);
                                         }
+                                        WinPacNet.WinPAC.uart_Close(uartCtx);
                                         curIO.PreDIVal = pIData;
                                         switch (curIO.AOCh)
                                         {
@@ -410,14 +412,14 @@ namespace ScanEngine
                                                 case 0:
                                                     pac8084WNet.pac8084W.ReadPulseDir((int)curIO.SlotLocate, curCh, ref updown, ref rawData);
                                                     gLongData[curIO.SlotLocate, curCh] = updown;
-                                                    data[1] = (short)((rawData >> 16) & 0xFFFF);
-                                                    data[0] = (short)(rawData & 0xFFFF);
+                                                    data[1] = (short)((updown >> 16) & 0xFFFF);
+                                                    data[0] = (short)(updown & 0xFFFF);
                                                     break;
                                                 case 1:
                                                     pac8084WNet.pac8084W.ReadUpDown((int)curIO.SlotLocate, curCh, ref updown, ref rawData);
                                                     gLongData[curIO.SlotLocate, curCh] = updown;
-                                                    data[1] = (short)((rawData >> 16) & 0xFFFF);
-                                                    data[0] = (short)(rawData & 0xFFFF);
+                                                    data[1] = (short)((updown >> 16) & 0xFFFF);
+                                                    data[0] = (short)(updown & 0xFFFF);
                                                     break;
                                                 case 2:
                                                     pac8084WNet.pac8084W.ReadFreq((int)curIO.SlotLocate, curCh, ref freq);
@@ -434,8 +436,8 @@ namespace ScanEngine
                                                 case 4:
                                                     pac8084WNet.pac8084W.ReadABPhase((int)curIO.SlotLocate, curCh, ref updown, ref rawData);
                                                     gLongData[curIO.SlotLocate, curCh] = updown;
-                                                    data[1] = (short)((rawData >> 16) & 0xFFFF);
-                                                    data[0] = (short)(rawData & 0xFFFF);
+                                                    data[1] = (short)((updown >> 16) & 0xFFFF);
+                                                    data[0] = (short)(updown & 0xFFFF);
                                                     break;
                                             }
                                             memOperator.WriteInt16Regs((SharedMemory._RegType)(int)curCmd.regType, (int)curCmd.regOffset, (int)curCmd.requestCount, data);
@@ -564,6 +566,7 @@ namespace ScanEngine
                                     else
                                     {
                                         Print("Cmd format error [" + CurCmdInfo.cmdStr + " ]");
+                                        cmdListIndex++;
                                     }
                                 }
                                 else
@@ -715,12 +718,11 @@ namespace ScanEngine
                                                 recLen = 0;
                                                 break;
                                             }
-                                            // The decode runs over the whole 1024-byte buffer, so
-                                            // the trailing NULs are trimmed off. Bytes beyond
-                                            // recLen may be left over from an earlier, longer
-                                            // reply, but the 0 written at the CR cuts the string
-                                            // there before the trim.
-                                            recString = AscArr2Str(recBuf).TrimEnd(new char[] { '\0' });
+                                            // The decode runs over the whole 1024-byte buffer.
+                                            // Bytes beyond recLen may be left over from an
+                                            // earlier, longer reply, so only the reply's recLen
+                                            // characters are kept.
+                                            recString = AscArr2Str(recBuf).Substring(0, recLen);
                                             ci.recLen = recLen;
                                             ci.recStr = recString;
                                             recLen = 0;
@@ -1301,7 +1303,7 @@ namespace ScanEngine
                                   {
                                       if (cInfo.recStr.Substring(0, 1) == "!")
                                       {
-                                          value[0] = Convert.ToInt16(cInfo.recStr.Substring(3, 5));
+                                          value[0] = (short)Convert.ToUInt16(cInfo.recStr.Substring(3, 5));
                                           value[1] = 0;
                                           memOperator.WriteInt16Regs((SharedMemory._RegType)(int)cInfo.regType, 
                                             (int)(cInfo.regOffset),
@@ -1347,7 +1349,7 @@ namespace ScanEngine
 
                                       if (cInfo.recStr.Substring(0, 1) == "!")
                                       {
-                                          value[0] = Convert.ToInt16(cInfo.recStr.Substring(3, 5));
+                                          value[0] = (short)Convert.ToUInt16(cInfo.recStr.Substring(3, 5));
                                           value[1] = 0;
                                           
                                           memOperator.WriteInt16Regs((SharedMemory._RegType)(int)cInfo.regType, (int)(cInfo.regOffset), cInfo.dataSize / 2, value);

@@ -184,6 +184,7 @@ namespace ScanEngine
                                         {
                                             IntPtr hCOM = WinPAC.uart_Open("");
                                             WinPAC.pac_WriteDO(hCOM, _ioInfo.SlotLocate, _ioInfo.DOCh, DecData);
+                                            WinPAC.uart_Close(hCOM);
                                         }
                                         else
                                         {
@@ -338,9 +339,7 @@ namespace ScanEngine
                                     {
                                         readByte = new byte[1];
                                         _com.memOperator.ReadBits((_RegType)_cmdInfo.memoryType, _cmdInfo.memoryOffset, _cmdInfo.effectCount, readByte);
-                                        // This fires only when the value is above 1, unlike the
-                                        // other request bits, which test for 1.
-                                        if (readByte[0] > 1)
+                                        if (readByte[0] == 1)
                                         {
                                             _cmdInfo.forwardCmd = "~" + AOSlotStr + "1";
                                             readByte[0] = 0;
@@ -362,12 +361,10 @@ namespace ScanEngine
                                             // is "19". Values of 25600 or more give more than two
                                             // hex digits.
                                             _cmdInfo.forwardCmd = "~" + AOSlotStr + "30" + string.Format("{0:X2}", readInt16[1] / 100);
+                                            _com.SMLog.SetDeviceWDTInfo(_com.interfaceIndex, _cmdInfo.searchIndex, readInt16[0], readInt16[1]);
                                             readInt16[0] = 0;
                                             _com.ForceCmd(_cmdInfo);
                                             _com.memOperator.WriteInt16Regs((_RegType)_cmdInfo.memoryType, _cmdInfo.memoryOffset, _cmdInfo.effectCount, readInt16);
-                                            // The values logged are those after the request word
-                                            // was cleared, so readInt16[0] is always 0 here.
-                                            _com.SMLog.SetDeviceWDTInfo(_com.interfaceIndex, _cmdInfo.searchIndex, readInt16[0], readInt16[1]);
                                         }
                                     }
                                 }

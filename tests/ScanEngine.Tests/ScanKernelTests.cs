@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ScanKey;
 using SharedMemory;
@@ -126,6 +127,41 @@ public class ScanKernelTests : IDisposable
         writes.Sort();
         Assert.Equal(new[] { "write ao 04 0 5", "write do 01 130" }, writes);
     }
+
+    [Fact]
+    public void ALocalCounterInPulseModeFillsBothRegisters()
+    {
+        string file = Path.Combine(dir, "Config.ini");
+        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), @"(cmdStr=0P40[^\[]*readTypeCode=)2", "${1}0"));
+        Start();
+        // 70000 pulses a second: the count soon passes 65535, into the high word
+        var count = new short[2];
+        Assert.True(Programs.WaitFor(() =>
+        {
+            memory.ReadInt16Regs(_RegType.tAI, 310, 2, count);
+            return count[1] > 0;
+        }));
+    }
+
+#if DCON
+    [Fact]
+    public void AWatchdogInitRequestIsSentAndCleared()
+    {
+        // module 04 gets a watchdog-init command, requested by DO bit 130
+        string file = Path.Combine(dir, "Config.ini");
+        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), @"(\[Device_\(0\)_\(3\)\][^\[]*CmdCnt=)1", "${1}2") +
+            "\n[Command_(0)_(3)_(1)]\ncmdStr=~04\nserviceType=9\nregType=0\nregOffset=0\nrequestCount=1\ndataSize=1\nmemoryType=0\n" +
+            "memoryOffset=130\neffectCount=1\nslotIndex=-1\nreadTypeCode=0\nwriteTypeCode=0\ntimeOut=200\nupdateInterval=0\nuseProtocol=0\n");
+        memory.WriteOneBit(_RegType.tDO, 130, 1);
+        Start();
+        var request = new byte[1];
+        Assert.True(Programs.WaitFor(() =>
+        {
+            memory.ReadBits(_RegType.tDO, 130, 1, request);
+            return request[0] == 0;
+        }));
+    }
+#endif
 
     [Fact]
     public void AnErrorReplyAndATimeoutSetTheCommandStatus()
