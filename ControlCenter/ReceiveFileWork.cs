@@ -98,16 +98,16 @@ namespace ControlCenter
 				if (!System.IO.Directory.Exists(diskFilePathOcx))
 					System.IO.Directory.CreateDirectory(diskFilePathOcx);
 
-				int nIndex = BitConverter.ToInt32(listByteArray[0], 0);
+				int fileCount = BitConverter.ToInt32(listByteArray[0], 0);
 				int bytesWraped = 4;
-				int num = 0;
+				int timesWraped = 0;
 
 				string diskFile = "";
-				for (int i = 0; i < nIndex; i++)
+				for (int i = 0; i < fileCount; i++)
 				{
-					int fileNameLength = BitConverter.ToInt32(listByteArray[num], bytesWraped); bytesWraped += 4;
-					String fileName = Encoding.ASCII.GetString(listByteArray[num], bytesWraped, fileNameLength); bytesWraped += fileNameLength;
-					int fileLength = BitConverter.ToInt32(listByteArray[num], bytesWraped); bytesWraped += 4;
+					int fileNameLength = BitConverter.ToInt32(listByteArray[timesWraped], bytesWraped); bytesWraped += 4;
+					String fileName = Encoding.ASCII.GetString(listByteArray[timesWraped], bytesWraped, fileNameLength); bytesWraped += fileNameLength;
+					int fileLength = BitConverter.ToInt32(listByteArray[timesWraped], bytesWraped); bytesWraped += 4;
 
 					if (i == 0)
 					{
@@ -156,36 +156,36 @@ namespace ControlCenter
 					FileStream outStream = System.IO.File.Open(diskFile, FileMode.CreateNew);
 					binaryWriter = new BinaryWriter(outStream);
 
-					if (listNumberOfBytesRead[num] < bytesWraped + fileLength)
+					if (listNumberOfBytesRead[timesWraped] < bytesWraped + fileLength)
 					{
-						int nWriteBytes = listNumberOfBytesRead[num] - bytesWraped;
-						binaryWriter.Write(listByteArray[num], bytesWraped, nWriteBytes);
-						num++;
+						int nWriteBytes = listNumberOfBytesRead[timesWraped] - bytesWraped;
+						binaryWriter.Write(listByteArray[timesWraped], bytesWraped, nWriteBytes);
+						timesWraped++;
 
 						bytesWraped = fileLength - nWriteBytes;
 
-						while (listNumberOfBytesRead[num] < bytesWraped)//改成⾏外if若當⾏大於nNumberOfBytesRead[nIndex]
+						while (listNumberOfBytesRead[timesWraped] < bytesWraped)//改成⾏外if若當⾏大於nNumberOfBytesRead[nIndex]
 						{//那表⽰⻑部分傳送
-							binaryWriter.Write(listByteArray[num], 0, listNumberOfBytesRead[num]);
-							bytesWraped -= listNumberOfBytesRead[num];
-							num++;
+							binaryWriter.Write(listByteArray[timesWraped], 0, listNumberOfBytesRead[timesWraped]);
+							bytesWraped -= listNumberOfBytesRead[timesWraped];
+							timesWraped++;
 						}
-						binaryWriter.Write(listByteArray[num], 0, bytesWraped);
-						if (bytesWraped == listNumberOfBytesRead[num])
+						binaryWriter.Write(listByteArray[timesWraped], 0, bytesWraped);
+						if (bytesWraped == listNumberOfBytesRead[timesWraped])
 						{//檔案剛好結束於這一圈的最後一個byte
 							bytesWraped = 0;
-							num++;
+							timesWraped++;
 						}
 					}
-					else if (listNumberOfBytesRead[num] == bytesWraped + fileLength)
+					else if (listNumberOfBytesRead[timesWraped] == bytesWraped + fileLength)
 					{//兩個檔案剛好結束於同一個byte，在下一圈的讀取時
-						binaryWriter.Write(listByteArray[num], bytesWraped, fileLength);
+						binaryWriter.Write(listByteArray[timesWraped], bytesWraped, fileLength);
 						bytesWraped = 0;
-						num++;
+						timesWraped++;
 					}
 					else
 					{
-						binaryWriter.Write(listByteArray[num], bytesWraped, fileLength);
+						binaryWriter.Write(listByteArray[timesWraped], bytesWraped, fileLength);
 						bytesWraped += fileLength;
 					}
 
@@ -356,12 +356,12 @@ namespace ControlCenter
 			if (!dir.Exists)
 				dir.Create();
 
-			int nIndex = BitConverter.ToInt32(listByteArray[0], 0);
+			int fileCount = BitConverter.ToInt32(listByteArray[0], 0);
 			int timesWraped = 0;
 			int bytesWraped = 4;
 
 			BinaryWriter binaryWriter = null;
-			for (int i = 0; i < nIndex; i++)
+			for (int i = 0; i < fileCount; i++)
 			{
 				bReceiveOK = false;
 
@@ -375,8 +375,8 @@ namespace ControlCenter
 					string folder = fileName.Substring(0, fileName.LastIndexOf(@"\"));
 					string path = fileName.Substring(fileName.LastIndexOf(@"\") + 1, fileName.Length - fileName.LastIndexOf(@"\") - 1);
 
-					DirectoryInfo folderIdr = new DirectoryInfo(dir.ToString() + folder + @"\");
-					if (!folderIdr.Exists) folderIdr.Create();
+					DirectoryInfo folderDir = new DirectoryInfo(dir.ToString() + folder + @"\");
+					if (!folderDir.Exists) folderDir.Create();
 
 					fileName = folder.ToString() + @"\" + path;
 				}
