@@ -337,7 +337,6 @@ namespace SharedMemory
             // outside refBegin..refEnd is kept inside the target range: 25 mA on 0-20 mA gives 32767.
             ResultData = (Int16)Math.Max(targetBegin, Math.Min(targetEnd, targetEnd -
                 ((targetEnd - targetBegin) * ((refEnd - rawData) / (refEnd - refBegin)))));
-            return;
         }
 
 
@@ -432,8 +431,7 @@ namespace SharedMemory
             // round trip through ToAOHex loses up to one count. A negative raw value on a unipolar
             // code yields a result below targetBegin, because nothing clamps.
             ResultData = targetEnd -
-                (((targetEnd - targetBegin) * ((float)(refEnd - rawData) / (float)(refEnd - refBegin))));
-            return;
+                (((targetEnd - targetBegin) * ((float)(refEnd - rawData) / (refEnd - refBegin))));
         }
     }
 }
