@@ -25,7 +25,7 @@ namespace ModbusSerial
         private int _inputRegisterOffset = -1;
         private int _holdingRegisterOffset = -1;
         private int _inputStatusOffset = -1;
-        private int _coilStausOffset = -1;
+        private int _coilStatusOffset = -1;
 
         private List<ModbusCom> listModbusCom = new List<ModbusCom>();            //設備列表
         private List<Thread> listThreadScan = new List<Thread>();                   //掃描執行緒列表
@@ -39,7 +39,7 @@ namespace ModbusSerial
         public int InputRegisterOffset { set { _inputRegisterOffset = value; } }
         public int HoldingRegisterOffset { set { _holdingRegisterOffset = value; } }
         public int InputStatusOffset { set { _inputStatusOffset = value; } }
-        public int CoilStatusOffset { set { _coilStausOffset = value; } }
+        public int CoilStatusOffset { set { _coilStatusOffset = value; } }
         #endregion
 
         #region public project driver function
@@ -86,8 +86,7 @@ namespace ModbusSerial
                         // device's own settings.
                         _project.DeviceKey = _project.GetDeviceKey(j);
 
-                        string tmpComPort = _project.GetDevice("ComPort");
-                        if (deviceComPort.Equals(tmpComPort))
+                        if (deviceComPort.Equals(_project.GetDevice("ComPort")))
                         {
                             bExistThisComPort = true;
 
@@ -120,8 +119,8 @@ namespace ModbusSerial
                                             // For example, with CoilStatusOffset set to 0, a DO
                                             // block of length 8 takes memory 0..7 and the next DO
                                             // block on any device starts at 8.
-                                            reg.MemoryStartAddress = _coilStausOffset;
-                                            _coilStausOffset += reg.DataLength;
+                                            reg.MemoryStartAddress = _coilStatusOffset;
+                                            _coilStatusOffset += reg.DataLength;
                                             break;
                                         case "DI":          //數位輸入
                                             reg.Type = RegType.InputStatus;
@@ -168,7 +167,6 @@ namespace ModbusSerial
                         modbusCom.StopBit = ConvertToInt(_project.GetDriver("StopBit" + i.ToString()));
                         modbusCom.Timeout = ConvertToInt(_project.GetDriver("TimeOut" + i.ToString()));
                         modbusCom.DelayBetweenPoll = ConvertToInt(_project.GetDriver("DelayBetweenPoll" + i.ToString()));
-                        modbusCom.ListDevice = new List<ModbusDevice>();
                         modbusCom.ListDevice = listModbusDevice;
 
                         listModbusCom.Add(modbusCom);
@@ -193,15 +191,15 @@ namespace ModbusSerial
                     // starts, so the first scan compares against device values rather than zeros.
                     // Its return code is ignored, so a port that fails to open still gets a
                     // thread.
-                    DriverScan Driver_Scan = new DriverScan();      //宣告掃描執行緒參數
-                    Driver_Scan.ModbusCom = listModbusCom[i];
-                    Driver_Scan.DriverInitial();                    //掃描執行緒初始化
+                    DriverScan driverScan = new DriverScan();      //宣告掃描執行緒參數
+                    driverScan.ModbusCom = listModbusCom[i];
+                    driverScan.DriverInitial();                    //掃描執行緒初始化
 
-                    ThreadStart threadProgram = new ThreadStart(Driver_Scan.Scan);      //啟動掃描執行緒
+                    ThreadStart threadProgram = new ThreadStart(driverScan.Scan);      //啟動掃描執行緒
                     Thread serialScanThread = new Thread(threadProgram);
 
                     listThreadScan.Add(serialScanThread);
-                    listDriverScan.Add(Driver_Scan);
+                    listDriverScan.Add(driverScan);
                 }
 
                 if (listThreadScan.Count > 0)

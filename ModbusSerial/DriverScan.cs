@@ -171,8 +171,7 @@ namespace ModbusSerial
                                         // device cause no bus traffic.
                                         if(readCoil[x] != tmpCoilStatus[memoryStartAddress + x])
                                         {
-                                            int tmpStartAddress = startAddress + x;
-                                            master.WriteSingleCoil(id, (ushort)tmpStartAddress, Convert.ToBoolean(readCoil[x]));
+                                            master.WriteSingleCoil(id, (ushort)(startAddress + x), Convert.ToBoolean(readCoil[x]));
                                         }
                                     }
 
@@ -204,8 +203,7 @@ namespace ModbusSerial
                                     {
                                         if (readHolding[x] != tmpHoldingRegister[memoryStartAddress + x])
                                         {
-                                            int tmpStartAddress = startAddress + x;
-                                            master.WriteSingleRegister(id, (ushort)tmpStartAddress, (ushort)readHolding[x]);
+                                            master.WriteSingleRegister(id, (ushort)(startAddress + x), (ushort)readHolding[x]);
                                         }
                                     }
 
@@ -268,17 +266,15 @@ namespace ModbusSerial
                 comPort.BaudRate = (int)modbusCom.Baudrate;
                 comPort.DataBits = modbusCom.DataBit;
 
-                int parity = modbusCom.Parity;
-                if (parity == 0)
+                if (modbusCom.Parity == 0)
                     comPort.Parity = Parity.None;
-                else if (parity == 1)
+                else if (modbusCom.Parity == 1)
                     comPort.Parity = Parity.Odd;
                 else
                     comPort.Parity = Parity.Even;
 
-                int stopbit = modbusCom.StopBit;
                 // Any stop-bit value other than 1 selects two stop bits.
-                if (stopbit == 1)
+                if (modbusCom.StopBit == 1)
                     comPort.StopBits = StopBits.One;
                 else
                     comPort.StopBits = StopBits.Two;
