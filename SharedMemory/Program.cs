@@ -6,18 +6,13 @@ namespace SharedMemory
     {
         static void Main(string[] args)
         {
-            var myclass = new SharedMemOperator();
+            var memOperator = new SharedMemOperator();
 
-            short[] x = new short[8];
-
-            short[] pIndata = x;
             byte[] pOutdata = new byte[8] { 0, 1, 2, 3, 4, 5, 6,7};
-            short[] pIndata16 = new short[8] { 16,17,18,19,20,21,22,23};
-            short[] pIndata32 = new short[8] { 32,33,34,35,36,37,38,39};
 
             try
             {
-                myclass.WriteBits(_RegType.tDO, 600000, 8, pOutdata);
+                memOperator.WriteBits(_RegType.tDO, 600000, 8, pOutdata);
                 // Hex of the first byte, to compare with the read-back print.
                 Console.WriteLine(pOutdata[0].ToString("X"));
 
@@ -25,7 +20,7 @@ namespace SharedMemory
                 // just written.
                 for (int i = 0; i < 8; i++) pOutdata[i] = 0;
 
-                myclass.ReadBits(_RegType.tDO, 600000, 8, pOutdata);
+                memOperator.ReadBits(_RegType.tDO, 600000, 8, pOutdata);
                 Console.WriteLine(pOutdata[0].ToString("X"));
             }
             catch (Exception ex)
