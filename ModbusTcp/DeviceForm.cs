@@ -146,45 +146,45 @@ namespace ModbusTcp
 				// A missing count reads as empty, which counts as zero, so no entries are loaded.
 				if (ConvertToInt(_project.GetDevice("RegisterNumber")) > 0)
 				{
-					int num = ConvertToInt(_project.GetDevice("RegisterNumber"));
-					string text = "";
-					int num2 = 0;
-					int num3 = 0;
-					uint num4 = 0u;
+					int registerNumber = ConvertToInt(_project.GetDevice("RegisterNumber"));
+					string regType = "";
+					int startAddress = 0;
+					int length = 0;
+					uint baseAddress = 0u;
 					lvFC.Items.Clear();
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < registerNumber; i++)
 					{
 						ListViewItem listViewItem = new ListViewItem();
 						RegProperty item = default(RegProperty);
-						text = _project.GetDevice("RegisterType" + i);
-						num2 = ConvertToInt(_project.GetDevice("StartAddress" + i));
-						num3 = ConvertToInt(_project.GetDevice("RegisterLength" + i));
-						switch (text)
+						regType = _project.GetDevice("RegisterType" + i);
+						startAddress = ConvertToInt(_project.GetDevice("StartAddress" + i));
+						length = ConvertToInt(_project.GetDevice("RegisterLength" + i));
+						switch (regType)
 						{
 						case "DO":
-							num4 = 1u;
+							baseAddress = 1u;
 							item.RegType = "DO";
 							break;
 						case "DI":
-							num4 = 10001u;
+							baseAddress = 10001u;
 							item.RegType = "DI";
 							break;
 						case "AI":
-							num4 = 30001u;
+							baseAddress = 30001u;
 							item.RegType = "AI";
 							break;
 						case "AO":
-							num4 = 40001u;
+							baseAddress = 40001u;
 							item.RegType = "AO";
 							break;
 						}
 						// Shown range is base plus zero-based start, to start plus length minus
 						// one, padded to five digits; e.g. DI start 5, length 10 gives
 						// "10006~10015", and DO start 0, length 8 gives "00001~00008".
-						listViewItem.Text = ((uint)((long)num2 + (long)(ulong)num4)).ToString("00000") + "~" + ((uint)((long)num2 + (long)(ulong)num4 + (long)num3 - 1L)).ToString("00000");
+						listViewItem.Text = ((uint)(startAddress + baseAddress)).ToString("00000") + "~" + ((uint)(startAddress + baseAddress + length - 1)).ToString("00000");
 						lvFC.Items.Add(listViewItem);
-						item.StartAddress = num2;
-						item.Length = num3;
+						item.StartAddress = startAddress;
+						item.Length = length;
 						item.SelectItem = listViewItem.Text;
 						listRegProperty.Add(item);
 					}
@@ -261,28 +261,28 @@ namespace ModbusTcp
 					if (modbusMemoryRange[i * 2] > -1 && modbusMemoryRange[i * 2 + 1] > 0)
 					{
 						ListViewItem listViewItem = new ListViewItem();
-						uint num = 0u;
+						uint baseAddress = 0u;
 						RegProperty item = default(RegProperty);
 						switch (i)
 						{
 						case 0:
-							num = 1u;
+							baseAddress = 1u;
 							item.RegType = "DO";
 							break;
 						case 1:
-							num = 10001u;
+							baseAddress = 10001u;
 							item.RegType = "DI";
 							break;
 						case 2:
-							num = 30001u;
+							baseAddress = 30001u;
 							item.RegType = "AI";
 							break;
 						case 3:
-							num = 40001u;
+							baseAddress = 40001u;
 							item.RegType = "AO";
 							break;
 						}
-						listViewItem.Text = ((uint)((long)modbusMemoryRange[i * 2] + (long)(ulong)num)).ToString("00000") + "~" + ((uint)((long)modbusMemoryRange[i * 2] + (long)(ulong)num + (long)modbusMemoryRange[i * 2 + 1] - 1L)).ToString("00000");
+						listViewItem.Text = ((uint)(modbusMemoryRange[i * 2] + baseAddress)).ToString("00000") + "~" + ((uint)(modbusMemoryRange[i * 2] + baseAddress + modbusMemoryRange[i * 2 + 1] - 1)).ToString("00000");
 						item.StartAddress = modbusMemoryRange[i * 2];
 						item.Length = modbusMemoryRange[i * 2 + 1];
 						item.SelectItem = listViewItem.Text;
@@ -341,10 +341,10 @@ namespace ModbusTcp
 			_project.SetDevice("IP", cmbIP.Text);
 			_project.SetDevice("ID", txtID.Text);
 			_project.SetDevice("Nickname", txtNickname.Text);
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			int num4 = 0;
+			int inputStatusNumber = 0;
+			int coilStatusNumber = 0;
+			int inputRegisterNumber = 0;
+			int holdingRegisterNumber = 0;
 			if (listRegProperty.Count > 0)
 			{
 				for (int i = 0; i < listRegProperty.Count; i++)
@@ -356,7 +356,7 @@ namespace ModbusTcp
 					switch (listRegProperty[i].RegType)
 					{
 					case "DO":
-						num2 += listRegProperty[i].Length;
+						coilStatusNumber += listRegProperty[i].Length;
 						for (int k = 0; k < listRegProperty[i].Length; k++)
 						{
 							MemoryProperty item = default(MemoryProperty);
@@ -368,7 +368,7 @@ namespace ModbusTcp
 						}
 						break;
 					case "DI":
-						num += listRegProperty[i].Length;
+						inputStatusNumber += listRegProperty[i].Length;
 						for (int m = 0; m < listRegProperty[i].Length; m++)
 						{
 							MemoryProperty item = default(MemoryProperty);
@@ -378,17 +378,17 @@ namespace ModbusTcp
 						}
 						break;
 					case "AI":
-						num3 += listRegProperty[i].Length;
-						for (int num5 = 0; num5 < listRegProperty[i].Length; num5++)
+						inputRegisterNumber += listRegProperty[i].Length;
+						for (int k = 0; k < listRegProperty[i].Length; k++)
 						{
 							MemoryProperty item = default(MemoryProperty);
-							item.Name = (listRegProperty[i].StartAddress + 1 + num5 + 30000).ToString();
-							item.Description = "IP:" + cmbIP.Text + "ID" + txtID.Text + "Address:" + (listRegProperty[i].StartAddress + 1 + num5 + 30000).ToString();
+							item.Name = (listRegProperty[i].StartAddress + 1 + k + 30000).ToString();
+							item.Description = "IP:" + cmbIP.Text + "ID" + txtID.Text + "Address:" + (listRegProperty[i].StartAddress + 1 + k + 30000).ToString();
 							listAIMemory.Add(item);
 						}
 						break;
 					case "AO":
-						num4 += listRegProperty[i].Length;
+						holdingRegisterNumber += listRegProperty[i].Length;
 						for (int j = 0; j < listRegProperty[i].Length; j++)
 						{
 							MemoryProperty item = default(MemoryProperty);
@@ -403,10 +403,10 @@ namespace ModbusTcp
 			_project.SetDevice("RegisterNumber", listRegProperty.Count);
 			// Each count is the sum of its entries' lengths, equal to the matching memory list's
 			// count, so indexing by n stays in range.
-			if (num2 > 0)
+			if (coilStatusNumber > 0)
 			{
-				_project.SetDeviceMemoryNumber("CoilStatus", num2);
-				for (int n = 0; n < num2; n++)
+				_project.SetDeviceMemoryNumber("CoilStatus", coilStatusNumber);
+				for (int n = 0; n < coilStatusNumber; n++)
 				{
 					_project.SetDeviceMemoryName("CoilStatus", n, listDOMemory[n].Name);
 					_project.SetDeviceMemoryDescription("CoilStatus", n, listDOMemory[n].Description);
@@ -415,44 +415,44 @@ namespace ModbusTcp
 			else
 			{
 				// A count of zero is still written so points of a type no longer used are cleared.
-				_project.SetDeviceMemoryNumber("CoilStatus", num2);
+				_project.SetDeviceMemoryNumber("CoilStatus", coilStatusNumber);
 			}
-			if (num > 0)
+			if (inputStatusNumber > 0)
 			{
-				_project.SetDeviceMemoryNumber("InputStatus", num);
-				for (int num6 = 0; num6 < num; num6++)
+				_project.SetDeviceMemoryNumber("InputStatus", inputStatusNumber);
+				for (int n = 0; n < inputStatusNumber; n++)
 				{
-					_project.SetDeviceMemoryName("InputStatus", num6, listDIMemory[num6].Name);
-					_project.SetDeviceMemoryDescription("InputStatus", num6, listDIMemory[num6].Description);
+					_project.SetDeviceMemoryName("InputStatus", n, listDIMemory[n].Name);
+					_project.SetDeviceMemoryDescription("InputStatus", n, listDIMemory[n].Description);
 				}
 			}
 			else
 			{
-				_project.SetDeviceMemoryNumber("InputStatus", num);
+				_project.SetDeviceMemoryNumber("InputStatus", inputStatusNumber);
 			}
-			if (num3 > 0)
+			if (inputRegisterNumber > 0)
 			{
-				_project.SetDeviceMemoryNumber("InputRegister", num3);
-				for (int num7 = 0; num7 < num3; num7++)
+				_project.SetDeviceMemoryNumber("InputRegister", inputRegisterNumber);
+				for (int n = 0; n < inputRegisterNumber; n++)
 				{
-					_project.SetDeviceMemoryName("InputRegister", num7, listAIMemory[num7].Name);
-					_project.SetDeviceMemoryDescription("InputRegister", num7, listAIMemory[num7].Description);
+					_project.SetDeviceMemoryName("InputRegister", n, listAIMemory[n].Name);
+					_project.SetDeviceMemoryDescription("InputRegister", n, listAIMemory[n].Description);
 				}
 			}
 			else
 			{
-				_project.SetDeviceMemoryNumber("InputRegister", num3);
+				_project.SetDeviceMemoryNumber("InputRegister", inputRegisterNumber);
 			}
-			if (num4 > 0)
+			if (holdingRegisterNumber > 0)
 			{
-				_project.SetDeviceMemoryNumber("HoldingRegister", num4);
-				for (int num8 = 0; num8 < num4; num8++)
+				_project.SetDeviceMemoryNumber("HoldingRegister", holdingRegisterNumber);
+				for (int n = 0; n < holdingRegisterNumber; n++)
 				{
-					_project.SetDeviceMemoryName("HoldingRegister", num8, listAOMemory[num8].Name);
-					_project.SetDeviceMemoryDescription("HoldingRegister", num8, listAOMemory[num8].Description);
+					_project.SetDeviceMemoryName("HoldingRegister", n, listAOMemory[n].Name);
+					_project.SetDeviceMemoryDescription("HoldingRegister", n, listAOMemory[n].Description);
 				}
 			}
-			_project.SetDeviceMemoryNumber("HoldingRegister", num4);
+			_project.SetDeviceMemoryNumber("HoldingRegister", holdingRegisterNumber);
 			// The cast below requires this form to be an MDI child whose parent implements
 			// IListDriver.
 			_project.Save();
@@ -465,8 +465,8 @@ namespace ModbusTcp
 		/// </summary>
 		private void addComToCombobox()
 		{
-			int num = ConvertToInt(_project.GetDriver("ipNumber"));
-			for (int i = 0; i < num; i++)
+			int ipNumber = ConvertToInt(_project.GetDriver("ipNumber"));
+			for (int i = 0; i < ipNumber; i++)
 			{
 				cmbIP.Items.Add(_project.GetDriver("IP" + i));
 			}
