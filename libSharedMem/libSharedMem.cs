@@ -283,33 +283,33 @@ namespace SharedMemory
             short AOHexData = 0;
             switch (typeCode)
             {
-                case (short)0x00:   //0~20mA
+                case 0x00:   //0~20mA
                     aoFloatToHex(rawData, 0, 20, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x01:   //4~20mA
+                case 0x01:   //4~20mA
                     aoFloatToHex(rawData, 4, 20, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x02:   //0~10V
+                case 0x02:   //0~10V
                     aoFloatToHex(rawData, 0, 10, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x30:   //0~20mA
+                case 0x30:   //0~20mA
                     aoFloatToHex(rawData, 0, 20, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x31:   //4~20mA
+                case 0x31:   //4~20mA
                     aoFloatToHex(rawData, 4, 20, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x32:   //0~10V
+                case 0x32:   //0~10V
                     aoFloatToHex(rawData, 0, 10, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x33:   //-10~10V
+                case 0x33:   //-10~10V
                     // Bipolar ranges use the whole signed span, so 0 V gives 32767 - 65535 * 0.5 =
                     // 0 (truncated from -0.5), and -10 V gives short.MinValue.
                     aoFloatToHex(rawData, -10, 10, short.MinValue, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x34:   //0~5V
+                case 0x34:   //0~5V
                     aoFloatToHex(rawData, 0, 5, 0, short.MaxValue, ref AOHexData);
                     break;
-                case (short)0x35:   //-5~5V
+                case 0x35:   //-5~5V
                     aoFloatToHex(rawData, -5, 5, short.MinValue, short.MaxValue, ref AOHexData);
                     break;
             }
@@ -334,33 +334,33 @@ namespace SharedMemory
 
             switch (typeCode)
             {
-                case (short)0x00:   //0~20mA
+                case 0x00:   //0~20mA
                     aoHexToFloat(rawData, 0, short.MaxValue, 0, 20, ref FloatData);
                     break;
-                case (short)0x01:   //4~20mA
+                case 0x01:   //4~20mA
                     aoHexToFloat(rawData, 0, short.MaxValue, 4, 20, ref FloatData);
                     break;
-                case (short)0x02:   //0~10V
+                case 0x02:   //0~10V
                     aoHexToFloat(rawData, 0, short.MaxValue, 0, 10, ref FloatData);
                     break;
-                case (short)0x30:   //0~20mA
+                case 0x30:   //0~20mA
                     aoHexToFloat(rawData, 0, short.MaxValue, 0, 20, ref FloatData);
                     break;
-                case (short)0x31:   //4~20mA
+                case 0x31:   //4~20mA
                     aoHexToFloat(rawData, 0, short.MaxValue, 4, 20, ref FloatData);
                     break;
-                case (short)0x32:   //0~10V
+                case 0x32:   //0~10V
                     aoHexToFloat(rawData, 0, short.MaxValue, 0, 10, ref FloatData);
                     break;
-                case (short)0x33:   //-10~10V
+                case 0x33:   //-10~10V
                     // A negative code on a unipolar type yields a value below the lower bound,
                     // because no range check is applied.
                     aoHexToFloat(rawData, short.MinValue, short.MaxValue, -10, 10, ref FloatData);
                     break;
-                case (short)0x34:   //0~5V
+                case 0x34:   //0~5V
                     aoHexToFloat(rawData, 0, short.MaxValue, 0, 5, ref FloatData);
                     break;
-                case (short)0x35:   //-5~5V
+                case 0x35:   //-5~5V
                     aoHexToFloat(rawData, short.MinValue, short.MaxValue, -5, 5, ref FloatData);
                     break;
             }
@@ -376,7 +376,7 @@ namespace SharedMemory
             // The differences are taken in int before the cast to float, so refEnd - refBegin =
             // 65535 on the bipolar ranges does not overflow short; for example, 0x33 with a code
             // of 0 gives 10 - 20 * (32767/65535), about 0.00015 V.
-            ResultData = targetEnd - (targetEnd - targetBegin) * ((float)(refEnd - rawData) / (float)(refEnd - refBegin));
+            ResultData = targetEnd - (targetEnd - targetBegin) * ((float)(refEnd - rawData) / (refEnd - refBegin));
         }
 
         //操作STR區字串資料
