@@ -65,7 +65,7 @@ namespace MathCurve
         private int _inputStatusOffset = -1;
 
         //線盤狀態偏移量
-        private int _coilStausOffset = -1;
+        private int _coilStatusOffset = -1;
 
         //宣告目前工作階段的驅動程式設定檔
         private MathCurveDriver mathCurveDriver = new MathCurveDriver();
@@ -108,7 +108,7 @@ namespace MathCurve
         {
             set
             {
-                _coilStausOffset = value;
+                _coilStatusOffset = value;
             }//set
         }//CoilStatusOffset
 
@@ -127,23 +127,17 @@ namespace MathCurve
                 _project = value;
 
                 ////////////////////驅動程式層級開始
-                //取得驅動程式名稱
-                string DriverKey = "MathCurve";
-
                 //因為作用區域內只會有本驅動程式的設定，所以可以不用傳進去
-                _project.DriverKey = DriverKey;
+                _project.DriverKey = "MathCurve";
 
                 //取得此驅動程式所擁有的設備數量
-                int DeviceNum = Convert.ToInt16(_project.DeviceNum);
+                int deviceNum = Convert.ToInt16(_project.DeviceNum);
 
                 //將設備數量傳入目前的工作階段
-                mathCurveDriver.DeviceNum = DeviceNum;
-
-                //取得驅動程式的屬性
-                string DriverProperty = _project.GetDriver("DriverProperty");
+                mathCurveDriver.DeviceNum = deviceNum;
 
                 //將驅動程式屬性傳入目前的工作階段
-                mathCurveDriver.DriverProperty = DriverProperty;
+                mathCurveDriver.DriverProperty = _project.GetDriver("DriverProperty");
 
                 //宣告設備列表
                 mathCurveDriver.Device = new List<MathCurveDevice>();
@@ -151,7 +145,7 @@ namespace MathCurve
 
                 ////////////////////設備層級開始
                 //控制設備的for迴圈開始//
-                for (int i = 0; i < DeviceNum; i++)
+                for (int i = 0; i < deviceNum; i++)
                 {
                     //要求定址設備時，需要依照設備在PLCSimulator的索引
                     _project.DeviceKey = _project.GetDeviceKey(i);
@@ -275,7 +269,7 @@ namespace MathCurve
         public void Scan()
         {
             //亂數
-            Random rd = new Random();
+            Random random = new Random();
 
             //迴圈掃瞄
             while (true)
@@ -287,7 +281,7 @@ namespace MathCurve
                     for (int i = 0; i < mathCurveDriver.DeviceNum; i++) { //控制設備的for迴圈開始//
 
                         //MathCurveDevice
-                        short[] TagValues = { 0, 0};
+                        short[] tagValues = { 0, 0};
 
                         // Mode must be exactly "Sin", case included. Any other value, including
                         // null, produces the ramp.
@@ -299,23 +293,23 @@ namespace MathCurve
                             // is 90°, so the value equals the amplitude. At second 45 it is the
                             // negative amplitude. The cast to short truncates toward zero, and
                             // because the amplitude is a short the result always fits.
-                            TagValues[0] = (short)(Math.Sin(DateTime.Now.Second / 60d * 360d * Math.PI / 180d) * mathCurveDriver.Device[i].Amplitude);
+                            tagValues[0] = (short)(Math.Sin(DateTime.Now.Second / 60d * 360d * Math.PI / 180d) * mathCurveDriver.Device[i].Amplitude);
                         }
                         else
                         {
                             // Ramp that rises from 0 to 59/60 of the amplitude and then drops back
                             // each minute. For example, an amplitude of 10 at second 30 gives 5.
                             // The cast truncates, so small amplitudes move in steps.
-                            TagValues[0] = (short)(DateTime.Now.Second / 60d * mathCurveDriver.Device[i].Amplitude);
+                            tagValues[0] = (short)(DateTime.Now.Second / 60d * mathCurveDriver.Device[i].Amplitude);
                         }
 
                         // Next(max) returns a value from 0 to max-1, so an amplitude of 0 always
                         // gives 0. A negative amplitude makes Next throw, which ends the scan
                         // thread.
-                        TagValues[1] = (short)rd.Next(mathCurveDriver.Device[i].Amplitude);
+                        tagValues[1] = (short)random.Next(mathCurveDriver.Device[i].Amplitude);
 
                         //將設備數值寫入共享內存中
-                        RegOperator.WriteInt16Regs(SharedMemory._RegType.tAI, mathCurveDriver.Device[i].Channel[0].InputRegisterPointer, 2, TagValues);
+                        RegOperator.WriteInt16Regs(SharedMemory._RegType.tAI, mathCurveDriver.Device[i].Channel[0].InputRegisterPointer, MathCurveDevice.ChannelNum, tagValues);
                     }//控制設備的for迴圈結束//
                 }//if (mathCurveDriver.DeviceNum > 0)
 
