@@ -580,7 +580,7 @@ namespace DatabaseReport
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "frmMain";
             this.Text = StringTable.Get(3626);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.frmMain_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dgvResult)).EndInit();
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();
@@ -600,7 +600,7 @@ namespace DatabaseReport
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Form1_Load(object sender, EventArgs e)
+        private void frmMain_Load(object sender, EventArgs e)
         {
             // Settings live in DBReport.pro beside the executable and persist between sessions.
             project = new XMLProject();
@@ -639,19 +639,19 @@ namespace DatabaseReport
             // "False" for MySQL. The radio handlers write it.
             if (autoUpdate)
             {
-                string temper = project.GetSQLValue("mssql", "username");
+                string storedUserName = project.GetSQLValue("mssql", "username");
                 string userName = "";
-                if (temper.Length > 0)
+                if (storedUserName.Length > 0)
                 {
                     // Stored credentials are encrypted, and an empty stored value stays an empty
                     // string without decrypting.
-                    userName = Security.Decrypt(temper);
+                    userName = Security.Decrypt(storedUserName);
                 }
-                string temper1 = project.GetSQLValue("mssql", "password");
+                string storedPassword = project.GetSQLValue("mssql", "password");
                 string pwd = "";
-                if (temper1.Length > 0)
+                if (storedPassword.Length > 0)
                 {
-                    pwd = Security.Decrypt(temper1);
+                    pwd = Security.Decrypt(storedPassword);
                 }
 
                 // Checking the radio fires its CheckedChanged handler. That handler reloads the
@@ -664,17 +664,17 @@ namespace DatabaseReport
             }
             else
             {
-                string temper = project.GetSQLValue("mysql", "password");
+                string storedPassword = project.GetSQLValue("mysql", "password");
                 string pwd = "";
-                if (temper.Length > 0)
+                if (storedPassword.Length > 0)
                 {
-                    pwd = Security.Decrypt(temper);
+                    pwd = Security.Decrypt(storedPassword);
                 }
-                string temper1 = project.GetSQLValue("mysql", "username");
+                string storedUserName = project.GetSQLValue("mysql", "username");
                 string userName = "";
-                if (temper1.Length > 0)
+                if (storedUserName.Length > 0)
                 {
-                    userName = Security.Decrypt(temper1);
+                    userName = Security.Decrypt(storedUserName);
                 }
 
                 rdBMYSQL.Checked = true;
@@ -1007,17 +1007,17 @@ namespace DatabaseReport
         {
             if (rdBMSSQL.Checked)
             {
-                string temper = project.GetSQLValue("mssql", "username");
+                string storedUserName = project.GetSQLValue("mssql", "username");
                 string userName = "";
-                if (temper.Length > 0)
+                if (storedUserName.Length > 0)
                 {
-                    userName = Security.Decrypt(temper);
+                    userName = Security.Decrypt(storedUserName);
                 }
-                string temper1 = project.GetSQLValue("mssql", "password");
+                string storedPassword = project.GetSQLValue("mssql", "password");
                 string pwd = "";
-                if (temper1.Length > 0)
+                if (storedPassword.Length > 0)
                 {
-                    pwd = Security.Decrypt(temper1);
+                    pwd = Security.Decrypt(storedPassword);
                 }
 
                 project.SetSystem("AutoUpdate", "True");
@@ -1046,17 +1046,17 @@ namespace DatabaseReport
         {
             if (rdBMYSQL.Checked)
             {
-                string temper = project.GetSQLValue("mysql", "password");
+                string storedPassword = project.GetSQLValue("mysql", "password");
                 string pwd = "";
-                if (temper.Length > 0)
+                if (storedPassword.Length > 0)
                 {
-                    pwd = Security.Decrypt(temper);
+                    pwd = Security.Decrypt(storedPassword);
                 }
-                string temper1 = project.GetSQLValue("mysql", "username");
+                string storedUserName = project.GetSQLValue("mysql", "username");
                 string userName = "";
-                if (temper1.Length > 0)
+                if (storedUserName.Length > 0)
                 {
-                    userName = Security.Decrypt(temper1);
+                    userName = Security.Decrypt(storedUserName);
                 }
 
                 project.SetSystem("AutoUpdate", "False");
@@ -1111,15 +1111,15 @@ namespace DatabaseReport
         private void txtUName_TextChanged(object sender, EventArgs e)
         {
             // The user name is stored only in encrypted form. The load path decrypts it again.
-            string sss = Security.Encrypt(txtUName.Text);
+            string encrypted = Security.Encrypt(txtUName.Text);
             if (rdBMSSQL.Checked)
             {
-                project.SetSQLValue("mssql", "username", sss);
+                project.SetSQLValue("mssql", "username", encrypted);
                 project.Save();
             }
             else
             {
-                project.SetSQLValue("mysql", "username", sss);
+                project.SetSQLValue("mysql", "username", encrypted);
                 project.Save();
             }
         }
@@ -1127,15 +1127,15 @@ namespace DatabaseReport
         private void txtPwd_TextChanged(object sender, EventArgs e)
         {
             // The password is stored only in encrypted form, the same as the user name.
-            string sss = Security.Encrypt(txtPwd.Text);
+            string encrypted = Security.Encrypt(txtPwd.Text);
             if (rdBMSSQL.Checked)
             {
-                project.SetSQLValue("mssql", "password", sss);
+                project.SetSQLValue("mssql", "password", encrypted);
                 project.Save();
             }
             else
             {
-                project.SetSQLValue("mysql", "password", sss);
+                project.SetSQLValue("mysql", "password", encrypted);
                 project.Save();
             }
         }
@@ -1194,8 +1194,8 @@ namespace DatabaseReport
                             break;
                     }
 
-                    double max1 = 0;
-                    double min1 = 0;
+                    double maxAll = 0;
+                    double minAll = 0;
                     for (int i = 0; i < (dgvResult.Columns.Count - 2); i++)
                     {
                         Iocomp.Classes.PlotChannelTrace channel = new PlotChannelTrace();
@@ -1218,19 +1218,19 @@ namespace DatabaseReport
                             }
                             frm.plotMain.Channels[i].AddXY(Convert.ToDateTime(dgvResult.Rows[j].Cells[1].Value), Convert.ToDouble(dgvResult.Rows[j].Cells[i + 2].Value));
                         }
-                        if (max > max1)
+                        if (max > maxAll)
                         {
-                            max1 = max;
+                            maxAll = max;
                         }
-                        if (min < min1)
+                        if (min < minAll)
                         {
-                            min1 = min;
+                            minAll = min;
                         }
                     }
                     // The shared Y axis covers the lowest minimum and highest maximum over all
                     // channels.
-                    frm.plotMain.YAxes[0].ScaleRange.Min = min1;
-                    frm.plotMain.YAxes[0].Span = max1 - min1;
+                    frm.plotMain.YAxes[0].ScaleRange.Min = minAll;
+                    frm.plotMain.YAxes[0].Span = maxAll - minAll;
                     frm.Show();
                     this.Cursor = Cursors.Default;
                 }
