@@ -19,17 +19,17 @@ namespace Plot
         {
             // Min stays fixed and only Span changes, so the new top is Min plus Span. With min 10
             // and a new max of 80, Span becomes 70.
-            double dScaleMin = ((PlotAxis)plot.YAxes[0]).ScaleRange.Min;
-            ((PlotAxis)plot.YAxes[0]).Span = dScaleMax - dScaleMin;
+            double dScaleMin = plot.YAxes[0].ScaleRange.Min;
+            plot.YAxes[0].Span = dScaleMax - dScaleMin;
         }
 
         public static void SetScaleMin(ref Iocomp.Instrumentation.Plotting.Plot plot, double dScaleMin)
         {
             // Max is read before Min moves. The span is then recomputed from it so the top edge
             // stays where it was.
-            double dScaleMax = ((PlotAxis)plot.YAxes[0]).ScaleRange.Max;
-            ((PlotAxis)plot.YAxes[0]).Span = dScaleMax - dScaleMin;
-            ((PlotAxis)plot.YAxes[0]).ScaleRange.Min = dScaleMin;
+            double dScaleMax = plot.YAxes[0].ScaleRange.Max;
+            plot.YAxes[0].Span = dScaleMax - dScaleMin;
+            plot.YAxes[0].ScaleRange.Min = dScaleMin;
         }
 
         #endregion
@@ -37,7 +37,7 @@ namespace Plot
         
         public static void SetTimeSpan(ref Iocomp.Instrumentation.Plotting.Plot plot, double dSpan)
         {
-            ((PlotAxis)plot.XAxes[0]).ScaleRange.Span = dSpan;
+            plot.XAxes[0].ScaleRange.Span = dSpan;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Plot
         /// </summary>
         public static void SetCurrentTime(ref Iocomp.Instrumentation.Plotting.Plot plot, double dCurrentTime)
         {
-            ((PlotAxis)plot.XAxes[0]).ScaleRange.Min = dCurrentTime;
+            plot.XAxes[0].ScaleRange.Min = dCurrentTime;
         }
 
         #endregion
@@ -55,12 +55,12 @@ namespace Plot
 
         public static void SetScaleLowerLimit(ref Iocomp.Instrumentation.Plotting.Plot plot, double dLowerLimit)
         {
-            ((PlotAxis)plot.YAxes[0]).ScaleRange.LimitMinLowerValue = dLowerLimit;
+            plot.YAxes[0].ScaleRange.LimitMinLowerValue = dLowerLimit;
         }
 
         public static void SetScaleUpperLimit(ref Iocomp.Instrumentation.Plotting.Plot plot, double dUpperLimit)
         {
-            ((PlotAxis)plot.YAxes[0]).ScaleRange.LimitMaxUpperValue = dUpperLimit;
+            plot.YAxes[0].ScaleRange.LimitMaxUpperValue = dUpperLimit;
         }
 
         #endregion

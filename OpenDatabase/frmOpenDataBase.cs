@@ -146,7 +146,7 @@ namespace OpenDatabase
             this.lvTagTable.TabIndex = 0;
             this.lvTagTable.View = System.Windows.Forms.View.Details;
             this.lvTagTable.Visible = false;
-            this.lvTagTable.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.SetChannelVisable);
+            this.lvTagTable.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.SetChannelVisible);
             // 
             // columnHeaderName
             // 
@@ -330,7 +330,7 @@ namespace OpenDatabase
             cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName = @pageTable", conn);
             cmd.Parameters.AddWithValue("@pageTable", sPageTable);
             rdr = cmd.ExecuteReader();
-            int i;
+            int decimals;
             string fmt = "";
 
             // The timestamp column is always first and comes from the "DateTime" column, ahead of
@@ -361,22 +361,22 @@ namespace OpenDatabase
                 // example, empty gives "0.00", 3 gives "0.000" and 0 gives "0".
                 if (rdr["Decimal"].ToString() == "")
                 {
-                    i = 2;
+                    decimals = 2;
                 }
                 else
                 {
                     // A value that is not a whole number makes Convert.ToInt16 throw here.
-                    i = Convert.ToInt16(rdr["Decimal"].ToString());
+                    decimals = Convert.ToInt16(rdr["Decimal"].ToString());
                 }
 
-                if (i == 0)
+                if (decimals == 0)
                 {
                     fmt = "0";
                 }
                 else
                 {
                     fmt = "0.";
-                    for (int j = 0; j < i; j++)
+                    for (int j = 0; j < decimals; j++)
                     {
                         fmt +="0";
                     }
@@ -415,7 +415,7 @@ namespace OpenDatabase
             menuItemGridView.Checked = true;
         }
 
-        private void SetChannelVisable(object sender, ItemCheckEventArgs e)
+        private void SetChannelVisible(object sender, ItemCheckEventArgs e)
         {
 
         }
