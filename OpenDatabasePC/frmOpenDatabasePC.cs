@@ -51,36 +51,36 @@ namespace OpenDatabasePC
                 // Pages from a previously opened file are removed before the new list is read.
                 menuItemSelectPage.MenuItems.Clear();
 
-                SqlCeCommand cmd0 = conn.CreateCommand();
-                cmd0.CommandText = "SELECT * FROM PageTableName ORDER BY PageIndex";
-                SqlCeDataReader rdr = cmd0.ExecuteReader();
-                while (rdr.Read())
+                SqlCeCommand cmdPages = conn.CreateCommand();
+                cmdPages.CommandText = "SELECT * FROM PageTableName ORDER BY PageIndex";
+                SqlCeDataReader rdrPages = cmdPages.ExecuteReader();
+                while (rdrPages.Read())
                 {
-                    MenuItem temp = new MenuItem();
+                    MenuItem pageItem = new MenuItem();
                     // Column 1 holds the page's table name. SelectPage later uses this text as the
                     // table to query.
-                    temp.Text = rdr.GetString(1);
+                    pageItem.Text = rdrPages.GetString(1);
                     // Every page item shares this handler, which tells pages apart only by the
                     // sender's text.
-                    temp.Click += new System.EventHandler(SelectPage);
-                    menuItemSelectPage.MenuItems.Add(temp);
+                    pageItem.Click += new System.EventHandler(SelectPage);
+                    menuItemSelectPage.MenuItems.Add(pageItem);
                 }                
-                rdr.Close();
-                cmd0.Dispose();
+                rdrPages.Close();
+                cmdPages.Dispose();
             }
         }
 
         private void SelectPage(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
-            string sTemp = ((MenuItem)sender).Text;
+            string sPageTable = ((MenuItem)sender).Text;
 
             // The menu text is used as the table name. It is bracket-quoted with any "]" doubled
             // so that the bracket stays inside the name, e.g. a]b becomes [a]]b].
-            SqlCeDataAdapter dAdapter = new SqlCeDataAdapter("Select * FROM [" + sTemp.Replace("]", "]]") + "]", conn);
+            SqlCeDataAdapter dAdapter = new SqlCeDataAdapter("Select * FROM [" + sPageTable.Replace("]", "]]") + "]", conn);
             DataSet dSet = new DataSet();
             dAdapter.Fill(dSet);
-            DataView dsDataTable = new DataView(dSet.Tables[0]);
+            DataView dataView = new DataView(dSet.Tables[0]);
 
             // ts1 is reused for every page, so the previous page's columns must be cleared first.
             ts1.GridColumnStyles.Clear();
@@ -88,7 +88,7 @@ namespace OpenDatabasePC
             // style only when its mapping name matches the table name.
             ts1.MappingName = "Table";
             cmd = new SqlCeCommand("SELECT * FROM PageColProperty Where PageTableName = @PageTableName", conn);
-            cmd.Parameters.AddWithValue("@PageTableName", sTemp);
+            cmd.Parameters.AddWithValue("@PageTableName", sPageTable);
             rdr = cmd.ExecuteReader();
             int iDecimal;
             string sFormat = "";
@@ -157,7 +157,7 @@ namespace OpenDatabasePC
             dataGrid.TableStyles.Clear();
             dataGrid.TableStyles.Add(ts1);
 
-            dataGrid.DataSource = dsDataTable;
+            dataGrid.DataSource = dataView;
             // Selecting a page always switches to grid view.
             menuItemGridView.Checked = true;
             menuItemTrendView.Checked = false;
@@ -179,7 +179,7 @@ namespace OpenDatabasePC
             menuItemGridView.Checked = true;
         }
 
-        private void SetChannelVisable(object sender, ItemCheckEventArgs e)
+        private void SetChannelVisible(object sender, ItemCheckEventArgs e)
         {
         }
 
@@ -322,9 +322,9 @@ namespace OpenDatabasePC
                 }
                 dataGrid.TableStyles.Add(tableStyle);
             }
-            catch (Exception _e)
+            catch (Exception ex)
             {
-                Console.WriteLine(_e.Message);
+                Console.WriteLine(ex.Message);
             }
             finally
             {
