@@ -32,7 +32,7 @@ namespace ScanEngine
         /// Read and write status both start at 1 and must be changed by whoever processes the
         /// command.
         /// </summary>
-        public byte readStatus = (byte)1;
+        public byte readStatus = 1;
         public short effectCount = 0;
         public string forwardCmd;
         public string forwardRec;
@@ -41,7 +41,7 @@ namespace ScanEngine
 
         //写数据
         public short writeTypeCode = 0;
-        public byte writeStatus = (byte)1;
+        public byte writeStatus = 1;
         public string cmdStr;
         public string recStr;
         public byte[] cmdBytes;
@@ -52,13 +52,13 @@ namespace ScanEngine
         public short recLen = 0;
         public short cmdPort = 0;
         public short timeOut = 0;
-        public short useCheckSum = (short)0;
-        public short retryCount = (short)0;
+        public short useCheckSum = 0;
+        public short retryCount = 0;
         public bool serviceLock = false;//表示命令已经发出，服务被锁定，这可以保证高速通讯顺利开展；
         public bool ifForceCmd = false;//表示命令已经发出，强制读取数据，因为CF获取数据需要强制性
 
         //自定义心跳设置
-        public uint lastUpdateTime = (uint)0;
-        public uint updateInterval = (uint)0;
+        public uint lastUpdateTime = 0;
+        public uint updateInterval = 0;
     }
 }

@@ -62,10 +62,10 @@ namespace ScanEngine
 		/// </summary>
 		public int AddServiceCmd(CmdInfo cmd, short ioType)
 		{
-			this.cmdList.Add((CmdInfo)cmd);
+			this.cmdList.Add(cmd);
 			if (ioType == 0)
 			{
-				this.cmd8KList.Add((CmdInfo)cmd);
+				this.cmd8KList.Add(cmd);
 			}
 			return this.cmdList.Count;
 		}
@@ -75,10 +75,10 @@ namespace ScanEngine
 		/// </summary>
 		public int AddDeviceIO(DeviceIO io)
 		{
-			this.ioList.Add((DeviceIO)io);
+			this.ioList.Add(io);
 			if (io.IOType == 0)
 			{
-				this.io8KList.Add((DeviceIO)io);
+				this.io8KList.Add(io);
 			}
 			return this.ioList.Count;
 		}
@@ -144,7 +144,7 @@ namespace ScanEngine
 				CmdInfo curCmd = (CmdInfo)(cmd8KList[cmd8KIndex]);
 
 				DeviceIO curIO = (DeviceIO)ioList[curCmd.searchIndex];
-				if (curIO.IOType == (short)0)
+				if (curIO.IOType == 0)
 				{
 					switch (curCmd.serviceType)
 					{
@@ -271,7 +271,7 @@ namespace ScanEngine
 				foreach (CmdInfo cmd in cmd8KList)
 				{
 					DeviceIO io = (DeviceIO)this.ioList[cmd.searchIndex];
-					if (io.IOType == (short)0)
+					if (io.IOType == 0)
 					{
 						switch (cmd.serviceType)
 						{
@@ -447,7 +447,7 @@ namespace ScanEngine
 							{
 								// Once the first pass is done, service types 1, 3 and 10 are no
 								// longer polled cyclically.
-								if (CurCmdInfo.serviceType != (short)1 && CurCmdInfo.serviceType != 3 && CurCmdInfo.serviceType != 10)
+								if (CurCmdInfo.serviceType != 1 && CurCmdInfo.serviceType != 3 && CurCmdInfo.serviceType != 10)
 								{
 									if (CurCmdInfo.cmdStr.Length >= 3)
 									{
@@ -1228,22 +1228,22 @@ namespace ScanEngine
 			switch (typeCode)
 			{
 				case 0: // 0~20mA
-					aoFloatToHex(rawData, 0, 20, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 0, 20, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 1: // 4~20mA
-					aoFloatToHex(rawData, 4, 20, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 4, 20, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 2: // 0~10V
-					aoFloatToHex(rawData, 0, 10, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 0, 10, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 0x30:
-					aoFloatToHex(rawData, 0, 20, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 0, 20, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 0x31:
-					aoFloatToHex(rawData, 4, 20, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 4, 20, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 0x32:
-					aoFloatToHex(rawData, 0, 10, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 0, 10, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 0x33:
 					// This case uses the bipolar range. With 0 V: 32767 - 65535*(10/20) = -0.5,
@@ -1251,7 +1251,7 @@ namespace ScanEngine
 					aoFloatToHex(rawData, -10, 10, Int16.MinValue, Int16.MaxValue, ref rObj);
 					break;
 				case 0x34:
-					aoFloatToHex(rawData, 0, 5, 0, (Int16)32767, ref rObj);
+					aoFloatToHex(rawData, 0, 5, 0, Int16.MaxValue, ref rObj);
 					break;
 				case 0x35:
 					aoFloatToHex(rawData, -5, 5, Int16.MinValue, Int16.MaxValue, ref rObj);

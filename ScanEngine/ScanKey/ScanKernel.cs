@@ -44,10 +44,7 @@ namespace ScanKey
 		/// </summary>
 		public string sk_GetScanKernelVersion()
 		{
-			Version ver;
-			
-			ver = Assembly.GetExecutingAssembly().GetName().Version;
-			return ver.ToString();
+			return Assembly.GetExecutingAssembly().GetName().Version.ToString();
 		}
 
 		/// <summary>

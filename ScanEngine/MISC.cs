@@ -6,18 +6,17 @@ namespace ScanEngine
     {
         /// <summary>
         /// Bytes needed to hold bitCount bits, rounded up. For example 9 bits needs 2 bytes and 16
-        /// bits needs 2 bytes. Integer division runs before the double cast, so Math.Floor changes
-        /// nothing.
+        /// bits needs 2 bytes.
         /// </summary>
         public static short getByte(short bitCount)
         {
             if (bitCount % 8 > 0)
             {
-                return (short)Math.Floor((double)(bitCount / 8) + 1);
+                return (short)(bitCount / 8 + 1);
             }
             else
             {
-                return (short)((double)(bitCount / 8));
+                return (short)(bitCount / 8);
             }
         }
         /// <summary>

@@ -429,7 +429,7 @@ namespace ScanEngine
             // ever holds 0 or 1.
             if (wdtStatus > 0)
             {
-                info[0] = (Int16)1;
+                info[0] = 1;
             }
             sm.WriteInt16Regs((_RegType)SystemReg, DeviceSec + (deviceSec + deviceIndex) * 7 + 6, 1, info);
             String context = String.Empty;
