@@ -180,7 +180,7 @@ namespace ScanEngine
                 {
                     CmdInfo curCmd = (CmdInfo)cmd8KList[cmd8KIndex];
                     DeviceIO curIO = (DeviceIO)ioList[curCmd.searchIndex];
-                    if (curIO.IOType == (short)0)
+                    if (curIO.IOType == 0)
                     {
                         switch (curCmd.serviceType)
                         {
@@ -201,10 +201,10 @@ namespace ScanEngine
                                     curIO.PreDIVal = pIData;
                                     switch (curIO.AOCh)
                                     {
-                                        case (short)2:
+                                        case 2:
                                             curIO.PreAOVal = new float[curIO.AOCh];
                                             break;
-                                        case (short)4:
+                                        case 4:
                                             curIO.PreAOVal = new float[curIO.AOCh];
                                             break;
                                     }
@@ -215,7 +215,7 @@ namespace ScanEngine
                                     memOperator.WriteBits((SharedMemory._RegType)(int)curCmd.regType, (int)curCmd.regOffset, (int)curCmd.requestCount, data);
                                 }
                                 break;
-                            case (short)2:
+                            case 2:
                                 //"#ss[Ci]"
                                 {
                                     if (curIO.ID == "8017H")
@@ -249,7 +249,7 @@ namespace ScanEngine
                                 }
                                 break;
 
-                            case (short)4: // read  8084 counter
+                            case 4: // read  8084 counter
                                 {
                                     if (curIO.ID == "8084")
                                     {
@@ -329,7 +329,7 @@ namespace ScanEngine
                     foreach (CmdInfo curCmd in cmd8KList)
                     {
                         DeviceIO curIO = (DeviceIO)ioList[curCmd.searchIndex];
-                        if (curIO.IOType == (short)0)
+                        if (curIO.IOType == 0)
                         {
                             switch (curCmd.serviceType)
                             {
@@ -350,10 +350,10 @@ namespace ScanEngine
                                         curIO.PreDIVal = pIData;
                                         switch (curIO.AOCh)
                                         {
-                                            case (short)2:
+                                            case 2:
                                                 curIO.PreAOVal = new float[curIO.AOCh];
                                                 break;
-                                            case (short)4:
+                                            case 4:
                                                 curIO.PreAOVal = new float[curIO.AOCh];
                                                 break;
                                         }
@@ -362,7 +362,7 @@ namespace ScanEngine
                                         memOperator.WriteBits((SharedMemory._RegType)(int)curCmd.regType, (int)curCmd.regOffset, (int)curCmd.requestCount, data);
                                     }
                                     break;
-                                case (short)2:
+                                case 2:
                                     //"#ss[Ci]"
                                     {
                                         if (curIO.ID == "8017H")
@@ -391,7 +391,7 @@ namespace ScanEngine
                                     }
                                     break;
 
-                                case (short)4: // read  8084 counter
+                                case 4: // read  8084 counter
                                     {
                                         if (curIO.ID == "8084")
                                         {
@@ -507,7 +507,7 @@ namespace ScanEngine
                         DeviceIO curIO = (DeviceIO)ioList[CurCmdInfo.searchIndex];
                         // IOType 0 devices are read through the local bus libraries inside Do8K,
                         // not over the serial port. No reply is awaited, so CanSendCmd stays true.
-                        if (curIO.IOType == (short)0)//8K
+                        if (curIO.IOType == 0)//8K
                         {
                             Do8K();
                             cmdListIndex++;
@@ -1134,7 +1134,7 @@ namespace ScanEngine
                                             // leave their bits unchanged.
                                             for (int x = 0; x < io.DICh; x++) //Check Digital Input Channel Event
                                             {
-                                                if (dataArr[x] == (byte)1)  //Detect Digital Input Channel Event
+                                                if (dataArr[x] == 1)  //Detect Digital Input Channel Event
                                                 {
                                                     DIL_Str[0] = 1;
                                                     memOperator.WriteBits((SharedMemory._RegType)(int)cInfo.regType, (int)(cInfo.regOffset + x), 1, DIL_Str);
@@ -1173,7 +1173,7 @@ namespace ScanEngine
                                             MISC.ToBinary(io.DICh, data, ref dataArr);
                                             for (int x = 0; x < io.DICh; x++) //Check Digital Input Channel Event
                                             {
-                                                if (dataArr[x] == (byte)1)  //Detect Digital Input Channel Event
+                                                if (dataArr[x] == 1)  //Detect Digital Input Channel Event
                                                 {
                                                     DIL_Str[0] = 1;
                                                     memOperator.WriteBits((SharedMemory._RegType)(int)cInfo.regType, (int)(cInfo.regOffset + x), 1, DIL_Str);
@@ -1250,7 +1250,7 @@ namespace ScanEngine
                                         MISC.ToBinary(io.DICh, data, ref dataArr);
                                         for (int x = 0; x < io.DICh; x++) //Check Digital Input Channel Event
                                         {
-                                            if (dataArr[x] == (byte)1)  //Detect Digital Input Channel Event
+                                            if (dataArr[x] == 1)  //Detect Digital Input Channel Event
                                             {
                                                 DIL_Str[0] = 1;
                                                 memOperator.WriteBits((SharedMemory._RegType)(int)cInfo.regType, (int)(cInfo.regOffset + x), 1, DIL_Str);
@@ -1435,7 +1435,7 @@ namespace ScanEngine
                                           // Only replies of exactly '>' plus four hex characters
                                           // per channel are accepted. With 8 AI channels that is
                                           // 33 characters.
-                                          if (cInfo.recLen == (short)(1 + (short)(io.AICh) * (int)4))
+                                          if (cInfo.recLen == 1 + io.AICh * 4)
                                           {//Scale mode and AI input only
                                               for (int i = 0; i < io.AICh; i++)
                                               {
